@@ -1,0 +1,905 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+
+using DeviceModels;
+using System.ComponentModel;
+using System.Drawing;
+using System.Runtime.CompilerServices;
+using USBMan;
+using System.Diagnostics;
+using Microsoft.Win32;
+using System.Threading;
+using System.Threading.Tasks;
+using RepairUSBTOCOM.Helper;
+using RepairUSBTOCOM.Helper.Forms;
+using PrinterUtility;
+using TTOSDK.Forms;
+
+namespace RepairUSBTOCOM
+{
+    /// <summary>
+    /// Main window. A background loop polls the registry once a second to enable the buttons, and
+    /// firmware flashing runs on worker threads that report back through Invoke.
+    /// </summary>
+    public class Main : Form
+    {
+        
+        /// <summary>
+        /// Target handed to Process.Start by button1. It is filled from the port-name value of the
+        /// entry whose friendly name is "Weltedex Printer".
+        /// </summary>
+        string yy;
+        /// <summary>
+        /// Target handed to Process.Start by button2. It is filled from the entry whose friendly
+        /// name is "USB Serial Port".
+        /// </summary>
+        string yy2;
+
+        /// <summary>
+        /// Firmware image path. The two flash buttons set it before init(), and both the direct
+        /// download and the arrival handler read it.
+        /// </summary>
+        string DownLoadFile;
+        private DFUFile dFUFile;
+        private USBDevice uSBDevice;
+        private USBMana mUSBManager;
+        private USBDeviceInfo usbFilter;
+        private PrinterHandle printerHandle;
+
+        /// <summary>
+        /// Set by OnUSBDeviceArrial when the device shows up in DFU mode. isShowDevice polls it to
+        /// know when it can start the upgrade.
+        /// </summary>
+        private bool isOpen;
+
+        private IContainer components;
+        private Button button1;
+        private Button button2;
+        private Button button4;
+        private Button button8;
+        private Button button6;
+        private Button button5;
+        private ProgressBar progressBar1;
+        private Button button9;
+        private Button button10;
+        private Label label1;
+        private Label label2;
+       
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Main()
+        {
+            yy = string.Empty;
+            yy2 = string.Empty;
+
+            DownLoadFile = string.Empty;
+            dFUFile = null;
+            uSBDevice = null;
+            mUSBManager = null;
+            usbFilter = null;
+            printerHandle = null;
+
+            isOpen = false;
+            components = null;
+
+            InitializeComponent();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void Form6_Load(Object sender, EventArgs e)// Form did appear
+        {
+            // The polling loop never returns, so it runs on a task. Running it on the UI thread
+            // would freeze the form.
+            Task task = new Task(UpdateView);
+            task.Start();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void Form1_FormClosing(Object sender, FormClosingEventArgs e)// Form did Closing
+        {
+            // Ends the whole process, including the polling task and any worker threads still
+            // running.
+            Environment.Exit(0);
+        }
+
+
+        /// <summary>
+        /// Lists USB enumeration keys that have both a FriendlyName and a PortName value. Entries
+        /// whose Mfg value is either of the two listed manufacturer strings are skipped. Any
+        /// exception is passed back through o instead of being thrown, and the entries gathered up
+        /// to that point are still returned.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private List<DeviceEntry> GetOpenedCOM(ref Exception o)
+        {
+            List<DeviceEntry> result = new List<DeviceEntry>();
+
+            String isFileSrting = null;
+
+            object IsFileObj = null;
+            object friendlyObj = null;
+            object mfgObj = null;
+
+            RegistryKey regis = null;
+            int iFind = 0;
+
+            RegistryKey _hkml = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum\\USB");
+            try
+            {
+                
+                // Only the direct children of the USB enum key are read here, not their instance
+                // subkeys.
+                foreach (string tmpString in _hkml.GetSubKeyNames())
+                {
+
+                    regis = _hkml.OpenSubKey(tmpString);
+
+                    friendlyObj = regis.GetValue("FriendlyName");
+                    IsFileObj = regis.GetValue("PortName");
+                    mfgObj = regis.GetValue("Mfg");
+                    bool isF = false;
+                    if (mfgObj != null)
+                    {
+                        isFileSrting = mfgObj.ToString();
+                        // A match here sets isF, so the entry is dropped even if it has a port
+                        // name.
+                        if (isFileSrting == "WELTEDEXLABEL" || isFileSrting == "DALNERIX")
+                            isF = true;
+                    }
+
+                    if (isF == false)
+                    {
+                        if (IsFileObj != null && friendlyObj != null)
+                        {
+                            DeviceEntry entry = new DeviceEntry();
+                            entry.RDUgpZZIq(friendlyObj.ToString());
+                            entry.QX6YsGRUv(IsFileObj.ToString());
+                            result.Add(entry);
+                            iFind++;
+                        }
+                    }
+
+
+                }
+            }
+            catch (Exception ex)
+            {
+                o = ex;
+            }
+            finally
+            {
+                // The root key is closed on every path. Subkeys opened inside the loop are left to
+                // the garbage collector.
+                _hkml.Close();
+            }
+
+            return result;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void UpdateView()
+        {
+            // Runs until the process exits. Each pass rebuilds the button state from a fresh
+            // registry scan.
+            while (true)
+            {
+                
+                Exception exception = null;
+                List<DeviceEntry> strCOMArray = this.GetOpenedCOM(ref exception);
+
+                // This runs on the UI thread through Invoke. Both launch buttons start disabled,
+                // so a device that has gone away turns its button off on the next pass.
+                Action updateButtons = delegate
+                {
+                    
+                    this.button1.Enabled = false;
+                    this.button2.Enabled = false;
+                    
+                    foreach (DeviceEntry entry in strCOMArray)
+                    {
+                        if (entry.fpBRtYr0v() == "Weltedex Printer")
+                        {
+                            this.button1.Enabled = true;
+                            // The suffix text is stripped first. If the last six characters still
+                            // hold no "COM", the value inside the first pair of double quotes is
+                            // used instead. For example, a value of the form ...\"x\"... gives x.
+                            this.yy = entry.vjtAKZy2C().Replace("Weltedex Printer -", "");
+
+                            if (!this.yy.Substring(this.yy.Length - 6, 6).Contains("COM"))
+                            {
+                                string[] istr = entry.vjtAKZy2C().Split('\"');
+                                this.yy = istr[1];
+                            }
+                        }
+                        if (entry.fpBRtYr0v() == "USB Serial Port")
+                        {
+                            this.button2.Enabled = true;
+                            this.yy2 = entry.vjtAKZy2C().Replace(" (USB Serial Port)", "");
+
+                            if (!this.yy2.Substring(this.yy2.Length - 6, 6).Contains("COM"))
+                            {
+                                string[] istr = entry.vjtAKZy2C().Split('\"');
+                                this.yy2 = istr[1];
+                            }
+                        }
+                    }
+
+                    // The tool buttons are the opposite of the device buttons. The port config
+                    // tool is offered only when no USB serial port is found, and the driver tool
+                    // only when no printer is found.
+                    this.button8.Enabled = !this.button2.Enabled;
+                    this.button4.Enabled = !this.button1.Enabled;
+                };
+
+                // Invoke blocks until the UI thread has applied the update, and then the loop
+                // waits one second.
+                this.Invoke(updateButtons);
+                Thread.Sleep(1000);
+            }
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool ProcessCommand(string str)
+        {
+
+            // Runs dfu-util.exe from the working directory with the given arguments and waits for
+            // it to exit. It always returns true, whatever the exit code.
+            Process process = new Process();
+            process.StartInfo.FileName = "dfu-util.exe";
+            process.StartInfo.UseShellExecute = false;
+            process.StartInfo.RedirectStandardInput = false;
+            process.StartInfo.Arguments = str;
+
+            process.StartInfo.RedirectStandardOutput = true;
+            process.StartInfo.CreateNoWindow = true;
+            process.Start();
+            process.WaitForExit();
+            process.Close();
+            return true;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void button1_Click(object sender, EventArgs e)
+        {
+            Process.Start(yy);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void button2_Click(object sender, EventArgs e)
+        {
+            Process.Start(yy2);
+        }
+
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void button4_Click(object sender, EventArgs e)
+        {
+            Process.Start(Environment.CurrentDirectory+ "\\Weltedex Printer.exe");
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void button8_Click(object sender, EventArgs e)
+        {
+            Process.Start(Environment.CurrentDirectory + "\\PortConfig.exe");
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void button5_Click(object sender, EventArgs e)
+        {
+
+            // The image is looked up in the working directory, so the tool has to be started from
+            // its own folder.
+            DownLoadFile = Environment.CurrentDirectory + "\\GP2130TIII.bin";
+
+            this.button5.Enabled = false;
+            ParameterizedThreadStart parameterizedThreadStart = new ParameterizedThreadStart(button5_Click1);
+            Thread thread = new Thread(parameterizedThreadStart);
+            // Starts a 30-second countdown shown on the button, which keeps the button disabled
+            // until the countdown ends.
+            thread.Start(30);
+
+            
+            // Registers for USB arrival events before starting the download attempt. That way a
+            // device coming back in DFU mode is caught.
+            init();
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void button5_Click1(object seconds)// Start Timer
+        {
+            try
+            {
+
+                int i = Convert.ToInt32(seconds);
+                while (i > 0)
+                {
+                    i--;
+
+                    this.button5.Invoke(new Action<string>(s =>
+                    {
+                        // The lambda reads the captured i, not its s argument. With 30 passed in,
+                        // the values shown run from 29 down to 0.
+                        this.button5.Text = i.ToString();
+                    }),i.ToString());
+
+                    Thread.Sleep(1000);
+                }
+
+                Action resetButton = delegate
+                {
+                    button5.Enabled = true;
+                    button5.Text = "";
+                };
+
+                this.Invoke(resetButton);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void button6_Click1(object seconds)// Start Timer
+        {
+            try
+            {
+
+                int i = Convert.ToInt32(seconds);
+                while (i > 0)
+                {
+                    i--;
+
+                    this.button6.Invoke(new Action<string>(s =>
+                    {
+                        this.button6.Text = i.ToString();
+                    }), i.ToString());
+
+                    Thread.Sleep(1000);
+                }
+
+                Action resetButton = delegate
+                {
+                    button6.Enabled = true;
+                    button6.Text = "";
+                };
+
+                this.Invoke(resetButton);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void button6_Click(object sender, EventArgs e)
+        {
+
+            // Same flow as button5, but with a different image file.
+            DownLoadFile = Environment.CurrentDirectory + "\\GP-C88251.bin";
+
+            this.button6.Enabled = false;
+            ParameterizedThreadStart parameterizedThreadStart = new ParameterizedThreadStart(button6_Click1);
+            Thread thread = new Thread(parameterizedThreadStart);
+            thread.Start(30);
+
+
+            init();
+        }
+
+
+        /// <summary>
+        /// Each call creates a new USBMana and adds its handler again. Clicking a flash button
+        /// twice leaves more than one manager raising arrival events.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void init()
+        {
+            mUSBManager = new USBMana();
+            mUSBManager.OnUSBDeviceArrial += new USBMana.USBDeviceArrialHandler(this.OnUSBDeviceArrial);
+            mUSBManager.Start(false);
+            USBDeviceNotification usbPrinter = new USBDeviceNotification(USBDeviceGuid.USBPRINTER);
+            USBDeviceNotification uSBDFU = new USBDeviceNotification(USBDeviceGuid.USBDFU);
+            mUSBManager.RegisterNotification(uSBDFU);
+            mUSBManager.RegisterNotification(usbPrinter);
+            // Called directly to start the download thread right after registration.
+            button7_Click(null, null);
+        }
+
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void OnUSBDeviceArrial(USBDevice device)
+        {
+            try
+            {
+                // Only DFU-class arrivals count. Printer-class arrivals are registered but ignored
+                // here.
+                if (USBDeviceGuid.USBDFU == device.DeviceInfo.DeviceGuid)
+                {
+                   
+                    // This skips loading once the window handle is gone, so later Invoke calls
+                    // have a window to target.
+                    if (this.IsHandleCreated == true)
+                    {
+                        dFUFile = DFUFile.GetInstance();
+                        // Loads the image again, because the device is expected to come back after
+                        // the mode-switch bytes in DownLoad.
+                        dFUFile.LoadFromFile(DownLoadFile.Trim());
+                        uSBDevice = device;
+
+                        isOpen = true;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void button7_Click(object sender, System.EventArgs e)
+        {
+
+            string fTile = DownLoadFile.Trim();
+            // Background thread, so it does not keep the process alive when the form closes.
+            Thread thread = new Thread(DownLoad);
+            thread.IsBackground = true;
+            thread.Start(fTile);
+
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void DownLoad(object o)
+        {
+
+            try
+            {
+
+                // The printer handle is created once and shared with button9_Click.
+                if (printerHandle == null)
+                {
+                    printerHandle = new PrinterHandle();
+                    DalnerixCommunication.PrinterObject portConnection_k = new DalnerixCommunication.Ports.UsbObject();
+                    printerHandle.SetPrinter(portConnection_k);
+
+                }
+
+                // Any backslash triggers this message. Since the paths built above always contain
+                // one, the message shows on every run, and the code goes on anyway.
+                if (o.ToString().Contains("\\"))
+                {
+                    MessageDialog("Path must be ASCII coding");
+
+                }
+
+                string IsFile = o.ToString();
+                usbFilter = new USBDeviceInfo(USBDeviceGuid.USBDFU);
+                usbFilter.GetInfo();
+                // A null DevicePath means no DFU device is attached yet.
+                if (usbFilter.DevicePath == null)
+                {
+                    byte[] send = { 0x1D, 0x75, 0x55, 0xAA };
+                    printerHandle.WriteData(send);
+                   
+                    isOpen = false;
+                    Thread thread = new Thread(isShowDevice);
+                    thread.IsBackground = true;
+                    thread.Start();
+                    // Returns early. The upgrade continues in isShowDevice once isOpen turns true.
+                    return;
+                }
+                dFUFile = DFUFile.GetInstance();
+                dFUFile.LoadFromFile(IsFile);
+
+                if (usbFilter.DevicePath != null)
+                {
+                    uSBDevice = new USBDevice(usbFilter);
+                }
+                DFUUpgrader dfu = new DFUUpgrader(uSBDevice, dFUFile);
+                dfu.OnProgress += new DFUUpgrader.ProgressHandler(DFUDownOnProgress);
+                dfu.OnError += new DFUUpgrader.ErrorHandler(DFUDownOnError);
+                dfu.Upgrade();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void isShowDevice()
+        {
+            try
+            {
+                
+                DateTime startTime = DateTime.Now;
+                while (true)
+                {
+                    System.Threading.Thread.Sleep(200);
+                    if (isOpen == true)
+                        break;
+
+                    TimeSpan ts = DateTime.Now.Subtract(startTime);
+                    if (ts.TotalSeconds > 30)
+                    {
+                        MessageBox.Show("Please insert the machine again");
+                        return;
+                    }
+                }
+
+                
+
+                // usbFilter was filled before the device re-enumerated. If its path is still null,
+                // the device captured by OnUSBDeviceArrial is used.
+                if (usbFilter.DevicePath != null)
+                {
+                    uSBDevice = new USBDevice(usbFilter);
+                }
+                DFUUpgrader dfu = new DFUUpgrader(uSBDevice, dFUFile);
+                dfu.OnProgress += new DFUUpgrader.ProgressHandler(DFUDownOnProgress);
+                dfu.OnError += new DFUUpgrader.ErrorHandler(DFUDownOnError);
+                dfu.Upgrade();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void DFUDownOnProgress(int status, int percent)
+        {
+            this.Invoke(new MethodInvoker(delegate
+            {
+                try
+                {
+                    if (3 == status)
+                    {
+                        if (percent == 100)
+                            progressBar1.Value = 0;
+                        else
+                            progressBar1.Value = percent;
+                    }
+                    if ((4 == status) || (1 == status))
+                    {
+
+                        progressBar1.Value = percent;
+                    }
+
+                    if(1 == status)
+                    {
+                        progressBar1.Value = percent;
+                        MessageBox.Show("Please wait, don't disconnect power until program detects DEVICE_RESET !!!");
+                        progressBar1.Visible = false;
+                    }
+                }
+                catch (Exception e1)
+                {
+                    MessageBox.Show(e1.Message);
+                }
+
+            }));
+
+
+
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void DFUDownOnError(string message)
+        {
+            // The format string has no placeholder, so only the fixed text is shown.
+            MessageBox.Show(string.Format("Please insert the machine again", Environment.NewLine + message));
+
+        }
+
+        /// <summary>
+        /// The dialog is shown on its own background thread, so worker threads are not blocked
+        /// waiting for it.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void MessageDialog(object info)
+        {
+            Thread thread = new Thread(ExecMessageDialog);
+            thread.IsBackground = true;
+            thread.Start(info);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        void ExecMessageDialog(object info)
+        {
+            MessageDialog dialog = new MessageDialog(info.ToString());
+            dialog.ShowDialog();
+            dialog.Dispose();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void button10_Click(object sender, EventArgs e)
+        {
+
+            PortControlHelper port = new PortControlHelper();
+           
+
+
+            using (PortSelectionDialog f = new PortSelectionDialog(port.PortNameArr))
+            {
+
+                try
+                {
+
+                    if (f.ShowDialog() == DialogResult.OK)
+                    {
+                        // Opens with 8 data bits and a 5000 timeout value.
+                        port.OpenPort(f._portName, f._boudRate, 8, f._stopBit, 5000);
+
+                        byte[] r = new byte[1];
+
+                        byte[] senbuffer1 = new byte[10];
+                        senbuffer1[0] = 0x1D;
+                        senbuffer1[1] = 0x28;
+                        senbuffer1[2] = 0x45;
+                        senbuffer1[3] = 0x03;
+                        senbuffer1[4] = 0x00;
+                        senbuffer1[5] = 0x01;
+                        senbuffer1[6] = 0x49;
+                        senbuffer1[7] = 0x4E;
+
+                        port.SendData(senbuffer1, 0, 8);
+
+
+                        // Waits a short moment before checking the reply that the helper stored.
+                        System.Threading.Thread.Sleep(10);
+                        if(port.Return != "1")
+                        {
+                            MessageBox.Show("Printer was not identified. Please check USB Cable connection is a connected state.");
+                            return;
+                        }
+
+                        senbuffer1[0] = 0x1D;
+                        senbuffer1[1] = 0x28;
+                        senbuffer1[2] = 0x45;
+                        senbuffer1[3] = 0x03;
+                        senbuffer1[4] = 0x00;
+                        senbuffer1[5] = 0x0F;
+                        senbuffer1[6] = 0x02;
+                        // This byte is the only one that differs from the USB path in
+                        // button9_Click, where it is 0x30.
+                        senbuffer1[7] = 0x31;
+                        // The buffer is reused between writes. The length passed to each send
+                        // chooses how many leading bytes go out.
+                        senbuffer1[8] = 0x00;
+
+                        port.SendData(senbuffer1, 0, 9);
+
+                        senbuffer1[0] = 0x1D;
+                        senbuffer1[1] = 0x28;
+                        senbuffer1[2] = 0x45;
+                        senbuffer1[3] = 0x04;
+                        senbuffer1[4] = 0x00;
+                        senbuffer1[5] = 0x02;
+                        senbuffer1[6] = 0x4F;
+                        senbuffer1[7] = 0x55;
+                        senbuffer1[8] = 0x54;
+
+                        port.SendData(senbuffer1, 0, 9);
+
+
+                        System.Windows.Forms.MessageBox.Show("PORT is Closed.\r\nTransaction completed.");
+                    }
+
+                }
+                catch (Exception)
+                {
+                    MessageBox.Show("Printer was not identified. Please check USB Cable connection is a connected state.");
+
+                }
+
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void button9_Click(object sender, EventArgs e)
+        {
+            try
+            {
+
+
+                if (printerHandle == null)
+                {
+                    printerHandle = new PrinterHandle();
+                    DalnerixCommunication.PrinterObject portConnection_k = new DalnerixCommunication.Ports.UsbObject();
+                    printerHandle.SetPrinter(portConnection_k);
+
+                }
+
+
+
+                byte[] r = new byte[1];
+
+                byte[] senbuffer1 = new byte[10];
+                senbuffer1[0] = 0x1D;
+                senbuffer1[1] = 0x28;
+                senbuffer1[2] = 0x45;
+                senbuffer1[3] = 0x03;
+                senbuffer1[4] = 0x00;
+                senbuffer1[5] = 0x01;
+                senbuffer1[6] = 0x49;
+                senbuffer1[7] = 0x4E;
+
+                printerHandle.WriteData(senbuffer1.Take(8).ToArray());
+
+                System.Threading.Thread.Sleep(20);
+                // An empty reply makes r[0] throw, and the catch below shows the same "not
+                // identified" message.
+                r = printerHandle.ReadData();
+                if (r[0] != 0x31)
+                {
+                    MessageBox.Show("Printer was not identified. Please check USB Cable connection is a connected state.");
+                    return;
+                }
+
+                senbuffer1[0] = 0x1D;
+                senbuffer1[1] = 0x28;
+                senbuffer1[2] = 0x45;
+                senbuffer1[3] = 0x03;
+                senbuffer1[4] = 0x00;
+                senbuffer1[5] = 0x0F;
+                senbuffer1[6] = 0x02;
+                senbuffer1[7] = 0x30;
+                senbuffer1[8] = 0x00;
+
+                printerHandle.WriteData(senbuffer1.Take(9).ToArray());
+
+                senbuffer1[0] = 0x1D;
+                senbuffer1[1] = 0x28;
+                senbuffer1[2] = 0x45;
+                senbuffer1[3] = 0x04;
+                senbuffer1[4] = 0x00;
+                senbuffer1[5] = 0x02;
+                senbuffer1[6] = 0x4F;
+                senbuffer1[7] = 0x55;
+                senbuffer1[8] = 0x54;
+
+                printerHandle.WriteData(senbuffer1.Take(9).ToArray());
+
+
+                byte[] senbuffer2 = new byte[3];
+              
+                    System.Windows.Forms.MessageBox.Show("PORT is Closed.\r\nTransaction completed.");
+                
+
+            }
+            catch (Exception)
+            {
+                MessageBox.Show("Printer was not identified. Please check USB Cable connection is a connected state.");
+
+            }
+
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && components != null)
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void InitializeComponent()
+        {
+            this.button1 = new System.Windows.Forms.Button();
+            this.button2 = new System.Windows.Forms.Button();
+            this.button4 = new System.Windows.Forms.Button();
+            this.button8 = new System.Windows.Forms.Button();
+            this.button6 = new System.Windows.Forms.Button();
+            this.button5 = new System.Windows.Forms.Button();
+            this.progressBar1 = new System.Windows.Forms.ProgressBar();
+            this.button9 = new System.Windows.Forms.Button();
+            this.button10 = new System.Windows.Forms.Button();
+            this.label1 = new System.Windows.Forms.Label();
+            this.label2 = new System.Windows.Forms.Label();
+            this.SuspendLayout();
+
+            this.button1.Location = new System.Drawing.Point(136, 38);
+            this.button1.Name = "button1";
+            this.button1.Size = new System.Drawing.Size(120, 40);
+            this.button1.TabIndex = 2;
+            this.button1.Text = "";
+            this.button1.UseVisualStyleBackColor = true;
+            this.button1.Click += new System.EventHandler(this.button1_Click);
+
+            this.button2.Location = new System.Drawing.Point(6, 38);
+            this.button2.Name = "button2";
+            this.button2.Size = new System.Drawing.Size(120, 40);
+            this.button2.TabIndex = 3;
+            this.button2.Text = "";
+            this.button2.UseVisualStyleBackColor = true;
+            this.button2.Click += new System.EventHandler(this.button2_Click);
+
+            this.button4.Location = new System.Drawing.Point(136, 88);
+            this.button4.Name = "button4";
+            this.button4.Size = new System.Drawing.Size(120, 40);
+            this.button4.TabIndex = 8;
+            this.button4.Text = "";
+            this.button4.UseVisualStyleBackColor = true;
+            this.button4.Click += new System.EventHandler(this.button4_Click);
+
+            this.button8.Location = new System.Drawing.Point(6, 88);
+            this.button8.Name = "button8";
+            this.button8.Size = new System.Drawing.Size(120, 40);
+            this.button8.TabIndex = 9;
+            this.button8.Text = "";
+            this.button8.UseVisualStyleBackColor = true;
+            this.button8.Click += new System.EventHandler(this.button8_Click);
+
+            this.button6.Location = new System.Drawing.Point(136, 180);
+            this.button6.Name = "button6";
+            this.button6.Size = new System.Drawing.Size(120, 40);
+            this.button6.TabIndex = 11;
+            this.button6.Text = "";
+            this.button6.UseVisualStyleBackColor = true;
+            this.button6.Click += new System.EventHandler(this.button6_Click);
+
+            this.button5.Location = new System.Drawing.Point(6, 180);
+            this.button5.Name = "button5";
+            this.button5.Size = new System.Drawing.Size(120, 40);
+            this.button5.TabIndex = 12;
+            this.button5.Text = "";
+            this.button5.UseVisualStyleBackColor = true;
+            this.button5.Click += new System.EventHandler(this.button5_Click);
+
+            this.progressBar1.Location = new System.Drawing.Point(6, 268);
+            this.progressBar1.Name = "progressBar1";
+            this.progressBar1.Size = new System.Drawing.Size(250, 10);
+            this.progressBar1.TabIndex = 13;
+
+            this.button9.Location = new System.Drawing.Point(6, 226);
+            this.button9.Name = "button9";
+            this.button9.Size = new System.Drawing.Size(250, 38);
+            this.button9.TabIndex = 25;
+            this.button9.Text = "";
+            this.button9.UseVisualStyleBackColor = true;
+            this.button9.Click += new System.EventHandler(this.button9_Click);
+
+            this.button10.Location = new System.Drawing.Point(6, 134);
+            this.button10.Name = "button10";
+            this.button10.Size = new System.Drawing.Size(250, 40);
+            this.button10.TabIndex = 22;
+            this.button10.Text = "";
+            this.button10.UseVisualStyleBackColor = true;
+            this.button10.Click += new System.EventHandler(this.button10_Click);
+
+            this.label1.Location = new System.Drawing.Point(6, 9);
+            this.label1.Name = "label1";
+            this.label1.Size = new System.Drawing.Size(120, 25);
+            this.label1.TabIndex = 28;
+            this.label1.Text = "";
+            this.label1.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+
+            this.label2.Location = new System.Drawing.Point(136, 9);
+            this.label2.Name = "label2";
+            this.label2.Size = new System.Drawing.Size(120, 25);
+            this.label2.TabIndex = 29;
+            this.label2.Text = "";
+            this.label2.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Inherit;
+            this.ClientSize = new System.Drawing.Size(264, 281);
+            this.Controls.Add(this.label2);
+            this.Controls.Add(this.label1);
+            this.Controls.Add(this.button9);
+            this.Controls.Add(this.button10);
+            this.Controls.Add(this.progressBar1);
+            this.Controls.Add(this.button5);
+            this.Controls.Add(this.button6);
+            this.Controls.Add(this.button8);
+            this.Controls.Add(this.button4);
+            this.Controls.Add(this.button2);
+            this.Controls.Add(this.button1);
+            this.Font = new System.Drawing.Font("", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.Name = "Main";
+            this.Text = "";
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form1_FormClosing);
+            this.Load += new System.EventHandler(this.Form6_Load);
+            this.ResumeLayout(false);
+        }
+    }
+}

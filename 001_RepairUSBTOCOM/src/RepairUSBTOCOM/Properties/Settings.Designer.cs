@@ -1,0 +1,26 @@
+using System.CodeDom.Compiler;
+using System.Configuration;
+
+namespace RepairUSBTOCOM.Properties
+{
+  [GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "11.0.0.0")]
+  internal sealed class Settings : ApplicationSettingsBase
+  {
+    private static Settings defaultInstance;
+
+    public static Settings Default
+    {
+      get
+      {
+        return Settings.defaultInstance;
+      }
+    }
+
+    public Settings() { }
+
+    static Settings()
+    {
+      Settings.defaultInstance = (Settings) SettingsBase.Synchronized(new Settings());
+    }
+  }
+}
