@@ -1,0 +1,18 @@
+namespace Resources2
+{
+    /// <summary>
+    /// The program's hidden strings. They are not decoded here: every key answers string.Empty.
+    /// </summary>
+    public static class StringTable
+    {
+        public static string NhpvsbyDlZ(int key)
+        {
+            return string.Empty;
+        }
+
+        public static string GetString(int key)
+        {
+            return string.Empty;
+        }
+    }
+}
