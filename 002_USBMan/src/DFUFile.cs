@@ -143,7 +143,7 @@ namespace USBMan
             // The suffix values and image count are read but not kept; only the handle is stored.
             Int16 vid = 0, pid = 0, bcd = 0;
             byte nb = 0;
-            return !(STDFUFILES_NOERROR == DFUFile.STDFUFILES_OpenExistingDFUFile(filePath, out fileHandle, out vid, out pid, out bcd, out nb));
+            return (STDFUFILES_NOERROR == DFUFile.STDFUFILES_OpenExistingDFUFile(filePath, out fileHandle, out vid, out pid, out bcd, out nb));
         }
 
         /// <summary>

@@ -196,7 +196,7 @@ namespace USBMan
                 // upgrade; each filter changes only its own image.
                 if (STDFUPRT_NOERROR != (errorCode = DFUFile.STDFUFILES_DuplicateImage(pImage, out pImageETS)))
                 {
-                    errorInfo = "STDFUFILES_ReadImageFromDFUFile failed";
+                    errorInfo = "STDFUFILES_DuplicateImage failed";
                     return;
                 }
                 if (STDFUPRT_NOERROR != (errorCode = DFUFile.STDFUFILES_FilterImageForOperation(pImageETS, pMapping, OPERATION_UPGRADE, (int)(0))))

@@ -461,9 +461,8 @@ namespace RepairUSBTOCOM
 
                 }
 
-                // Any backslash triggers this message. Since the paths built above always contain
-                // one, the message shows on every run, and the code goes on anyway.
-                if (o.ToString().Contains("\\"))
+                // A path that is not ASCII gets this message, and the code goes on anyway.
+                if (o.ToString().Any(c => c > 127))
                 {
                     MessageDialog("Path must be ASCII coding");
 
@@ -583,8 +582,7 @@ namespace RepairUSBTOCOM
         [MethodImpl(MethodImplOptions.NoInlining)]
         void DFUDownOnError(string message)
         {
-            // The format string has no placeholder, so only the fixed text is shown.
-            MessageBox.Show(string.Format("Please insert the machine again", Environment.NewLine + message));
+            MessageBox.Show(string.Format("Please insert the machine again{0}", Environment.NewLine + message));
 
         }
 
