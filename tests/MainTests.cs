@@ -32,7 +32,7 @@ namespace Tests
                 + (mfg == null ? "" : "<value name=\"Mfg\" type=\"string\">" + mfg + "</value>") + "</values>");
         }
 
-        static object Private(object target, string name, params object[] args)
+        internal static object Private(object target, string name, params object[] args)
         {
             const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
             FieldInfo field = target.GetType().GetField(name, flags);
