@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -69,6 +71,33 @@ namespace Tests
             Assert.Equal(expected, block.Skip(3).Take(128).ToArray());
             ushort crc = CheckCrc.GetCrc16_1(expected, 128);
             Assert.Equal(new byte[] { (byte)(crc >> 8), (byte)crc }, block.Skip(131).ToArray());
+        }
+
+        [Fact]
+        public void ImageDotsFollowTheGreyOfEachColour()
+        {
+            string picture = Path.ChangeExtension(file, ".bmp");
+            using (Bitmap bmp = new Bitmap(32, 16, PixelFormat.Format24bppRgb))
+            {
+                for (int y = 0; y < 16; y++)
+                    for (int x = 0; x < 32; x++)
+                        bmp.SetPixel(x, y, x < 16 ? Color.Lime : Color.Blue);
+                bmp.Save(picture, ImageFormat.Bmp);
+            }
+            printer.Answer = data => StartsWith(data, 0x1D, 0x28, 0x4C, 0x02, 0x00, 0x30, 0x03)
+                ? Encoding.ASCII.GetBytes("70" + "99999" + "\0") : new byte[0];
+
+            handle.Download_Image(picture, false, 0);
+            File.Delete(picture);
+
+            Assert.Equal(EnumType.DownloadStatus.Success, statuses.Last());
+            int header = printer.Written.FindIndex(w => StartsWith(w, 0x1D, 0x38, 0x4C));
+            byte[] dots = printer.Written[header + 1];
+            Func<int, double> black = side => Enumerable.Range(0, 16)
+                .Sum(row => Convert.ToString(dots[row * 4 + side * 2], 2).Count(c => c == '1')
+                          + Convert.ToString(dots[row * 4 + side * 2 + 1], 2).Count(c => c == '1')) / 256.0;
+            Assert.True(black(0) < 0.5, "green half is " + black(0) + " black");
+            Assert.True(black(1) >= 0.75, "blue half is " + black(1) + " black");
         }
 
         static byte[] FontReply(byte[] packet)

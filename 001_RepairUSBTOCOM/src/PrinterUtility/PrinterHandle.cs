@@ -2785,8 +2785,8 @@ namespace PrinterUtility
                             if (width * 3 != stride && (stride - (iArray % stride) <= 3))
                                 iArray = (iArray / stride + 1) * stride;
                             //'对RGB空间进行计算出灰色
-                            byDateLanLon[i] = (int)((byData[iArray] * 0.29891 + byData[iArray++] * 0.58661 + byData[iArray++] * 0.11448)) & 0x0ff;
-                            iArray++;
+                            byDateLanLon[i] = (int)((byData[iArray + 2] * 0.29891 + byData[iArray + 1] * 0.58661 + byData[iArray] * 0.11448)) & 0x0ff;
+                            iArray += 3;
                         }
                         double L;
                         int wh = 0;
@@ -3035,8 +3035,8 @@ namespace PrinterUtility
                             if (width * 3 != stride && (stride - (iArray % stride) <= 3))
                                 iArray = (iArray / stride + 1) * stride;
                             //'对RGB空间进行计算出灰色
-                            byDateLanLon[i] = (int)((byData[iArray] * 0.29891 + byData[iArray++] * 0.58661 + byData[iArray++] * 0.11448)) & 0x0ff;
-                            iArray++;
+                            byDateLanLon[i] = (int)((byData[iArray + 2] * 0.29891 + byData[iArray + 1] * 0.58661 + byData[iArray] * 0.11448)) & 0x0ff;
+                            iArray += 3;
                         }
                         double L;
                         int wh = 0;

@@ -686,6 +686,10 @@ namespace RepairUSBTOCOM
                     MessageBox.Show("Printer was not identified. Please check USB Cable connection is a connected state.");
 
                 }
+                finally
+                {
+                    port.ClosePort();
+                }
 
             }
         }
