@@ -93,9 +93,8 @@ namespace Tests
             Assert.Equal(EnumType.DownloadStatus.Success, statuses.Last());
             int header = printer.Written.FindIndex(w => StartsWith(w, 0x1D, 0x38, 0x4C));
             byte[] dots = printer.Written[header + 1];
-            Func<int, double> black = side => Enumerable.Range(0, 16)
-                .Sum(row => Convert.ToString(dots[row * 4 + side * 2], 2).Count(c => c == '1')
-                          + Convert.ToString(dots[row * 4 + side * 2 + 1], 2).Count(c => c == '1')) / 256.0;
+            Func<int, double> black = side => dots.Where((b, k) => k % 4 / 2 == side)
+                .Sum(b => Convert.ToString(b, 2).Count(c => c == '1')) / 256.0;
             Assert.True(black(0) < 0.5, "green half is " + black(0) + " black");
             Assert.True(black(1) >= 0.75, "blue half is " + black(1) + " black");
         }
