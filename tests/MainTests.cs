@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -24,7 +25,7 @@ namespace Tests
 
         static void AddEntry(string registry, string key, string friendlyName, string portName, string mfg)
         {
-            string folder = Path.Combine(registry, "LocalMachine", "system", "currentcontrolset", "enum", "usb", key);
+            string folder = Path.Combine(registry, "LocalMachine", "system", "currentcontrolset", "enum", "usb", key, "0001");
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "values.xml"),
                 "<values><value name=\"FriendlyName\" type=\"string\">" + friendlyName + "</value>"
@@ -45,6 +46,7 @@ namespace Tests
             string registry = NewFolder();
             AddEntry(registry, "printer", "Weltedex Printer", "&quot;PrinterTool.exe&quot; USB001", "Weltedex");
             AddEntry(registry, "other", "Dalnerix Printer", "&quot;Other.exe&quot; USB002", "DALNERIX");
+            AddEntry(registry, "serial", "USB Serial Port", "USB1", null);
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", registry);
 
             Main main = null;
@@ -53,19 +55,21 @@ namespace Tests
             ui.Start();
             Func<string, bool> enabled = name => ((Button)Private(main, name)).Enabled;
             DateTime end = DateTime.Now.AddSeconds(2.5);
-            while (DateTime.Now < end && (main == null || enabled("button2") || enabled("button4")))
+            while (DateTime.Now < end && (main == null || enabled("button8") || enabled("button4")))
                 Thread.Sleep(100);
 
             Assert.True(enabled("button1"));
-            Assert.True(enabled("button8"));
-            Assert.False(enabled("button2"));
+            Assert.True(enabled("button2"));
+            Assert.False(enabled("button8"));
             Assert.False(enabled("button4"));
             Assert.Equal("PrinterTool.exe", Private(main, "yy"));
+            // A value that is short, has no "COM" and no double quote is taken as it is.
+            Assert.Equal("USB1", Private(main, "yy2"));
 
             object[] args = { null };
             List<DeviceEntry> entries = (List<DeviceEntry>)Private(main, "GetOpenedCOM", args);
             Assert.Null(args[0]);
-            Assert.Equal(new[] { "Weltedex Printer" }, entries.ConvertAll(e => e.fpBRtYr0v()));
+            Assert.Equal(new[] { "USB Serial Port", "Weltedex Printer" }, entries.ConvertAll(e => e.fpBRtYr0v()).OrderBy(n => n));
         }
 
         [Fact]

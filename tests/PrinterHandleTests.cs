@@ -73,8 +73,8 @@ namespace Tests
             Assert.Equal(new byte[] { (byte)(crc >> 8), (byte)crc }, block.Skip(131).ToArray());
         }
 
-        [Fact]
-        public void ImageDotsFollowTheGreyOfEachColour()
+        /// <summary>Saves a 32 x 16 picture, green on the left half and blue on the right.</summary>
+        string GreenAndBlueHalves()
         {
             string picture = Path.ChangeExtension(file, ".bmp");
             using (Bitmap bmp = new Bitmap(32, 16, PixelFormat.Format24bppRgb))
@@ -84,6 +84,18 @@ namespace Tests
                         bmp.SetPixel(x, y, x < 16 ? Color.Lime : Color.Blue);
                 bmp.Save(picture, ImageFormat.Bmp);
             }
+            return picture;
+        }
+
+        static double BlackShare(IEnumerable<byte> dots)
+        {
+            return dots.Sum(b => Convert.ToString(b, 2).Count(c => c == '1')) / (8.0 * dots.Count());
+        }
+
+        [Fact]
+        public void ImageDotsFollowTheGreyOfEachColour()
+        {
+            string picture = GreenAndBlueHalves();
             printer.Answer = data => StartsWith(data, 0x1D, 0x28, 0x4C, 0x02, 0x00, 0x30, 0x03)
                 ? Encoding.ASCII.GetBytes("70" + "99999" + "\0") : new byte[0];
 
@@ -93,10 +105,24 @@ namespace Tests
             Assert.Equal(EnumType.DownloadStatus.Success, statuses.Last());
             int header = printer.Written.FindIndex(w => StartsWith(w, 0x1D, 0x38, 0x4C));
             byte[] dots = printer.Written[header + 1];
-            Func<int, double> black = side => dots.Where((b, k) => k % 4 / 2 == side)
-                .Sum(b => Convert.ToString(b, 2).Count(c => c == '1')) / 256.0;
+            Func<int, double> black = side => BlackShare(dots.Where((b, k) => k % 4 / 2 == side));
             Assert.True(black(0) < 0.5, "green half is " + black(0) + " black");
             Assert.True(black(1) >= 0.75, "blue half is " + black(1) + " black");
+        }
+
+        [Fact]
+        public void CompatDotsFollowTheGreyOfEachColour()
+        {
+            string picture = GreenAndBlueHalves();
+
+            handle.Download_Compat(picture, false, 0);
+            File.Delete(picture);
+
+            Assert.Equal(EnumType.DownloadStatus.Success, statuses.Last());
+            // Column order after the 4-byte size: 2 bytes a column, the green columns first.
+            byte[] dots = printer.Written.Last().Skip(4).ToArray();
+            Assert.True(BlackShare(dots.Take(32)) < 0.5, "green half is " + BlackShare(dots.Take(32)) + " black");
+            Assert.True(BlackShare(dots.Skip(32)) >= 0.75, "blue half is " + BlackShare(dots.Skip(32)) + " black");
         }
 
         static byte[] FontReply(byte[] packet)

@@ -1368,7 +1368,7 @@ namespace PrinterUtility
                 using (System.IO.FileStream objFile = new System.IO.FileStream(strFilePath, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
                     int splitCount = Convert.ToInt32(Math.Ceiling(Convert.ToDouble(objFile.Length) / Convert.ToDouble(intPacketMaxLen)));
-                    if (splitCount % intPacketMaxLen == 0)
+                    if (splitCount != 0 && splitCount % intPacketMaxLen == 0)
                     {
                         splitCount++;
                     }
@@ -1626,7 +1626,7 @@ namespace PrinterUtility
                 using (System.IO.FileStream objFile = new System.IO.FileStream(strFilePath, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
                     int splitCount = Convert.ToInt32(Math.Ceiling(Convert.ToDouble(objFile.Length) / Convert.ToDouble(intPacketMaxLen)));
-                    if (splitCount % intPacketMaxLen == 0)
+                    if (splitCount != 0 && splitCount % intPacketMaxLen == 0)
                     {
                         splitCount++;
                     }
@@ -2401,6 +2401,7 @@ namespace PrinterUtility
                     // Converts to 1 bit per pixel. In this format each pixel becomes either black
                     // or white through the default palette.
                     Bitmap b8 = bmpSmall.Clone(new Rectangle(0, 0, bmpSmall.Width, bmpSmall.Height), PixelFormat.Format1bppIndexed);//把原图像复制的数组里
+                    bmpSmall.Dispose();
                     // Bytes per row and the height in groups of 8 rows. The buffer holds bytCount
                     // * bytCountHeight * 8 bytes. Example: 100 x 50 gives 13 * 7 * 8 = 728.
                     int bytCount = (b8.Width + 7) / 8;//确认图片的字节数
@@ -2416,7 +2417,9 @@ namespace PrinterUtility
                     try
                     {
                         IntPtr iPtrSrc = src.Scan0;
-                        Marshal.Copy(iPtrSrc, bm, 0, bm.Length); //将图像数据拷贝到数组中
+                        // Row by row from the locked stride, so bm holds bytCount bytes a row.
+                        for (int i = 0; i < b8.Height; i++)
+                            Marshal.Copy(iPtrSrc + i * src.Stride, bm, i * bytCount, bytCount); //将图像数据拷贝到数组中
                     }
                     finally
                     {
@@ -2443,6 +2446,7 @@ namespace PrinterUtility
                             }
                         }
                     }
+                    b8.Dispose();
                     //字模拼接具体指令
                     len += 4;
                     //发送的字模数据
@@ -2824,7 +2828,7 @@ namespace PrinterUtility
                                 if (i < height - 1)
                                 {
                                     //'除去最左端
-                                    if (j > 1)
+                                    if (j > 0)
                                     {
                                         byDateLanLon[wh + width - 1] += (int)(0.1875 * L);
                                     }
@@ -3065,7 +3069,7 @@ namespace PrinterUtility
                                 if (i < height - 1)
                                 {
                                     //'除去最左端
-                                    if (j > 1)
+                                    if (j > 0)
                                     {
                                         byDateLanLon[wh + width - 1] += (int)(0.1875 * L);
                                     }

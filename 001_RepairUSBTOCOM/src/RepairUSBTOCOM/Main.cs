@@ -129,9 +129,13 @@ namespace RepairUSBTOCOM
             try
             {
                 
-                // Only the direct children of the USB enum key are read here, not their instance
-                // subkeys.
-                foreach (string tmpString in _hkml.GetSubKeyNames())
+                // The values live on the instance subkeys of each device key, so the loop walks
+                // them as "device\instance" paths.
+                foreach (string tmpString in _hkml.GetSubKeyNames().SelectMany(device =>
+                {
+                    using (RegistryKey deviceKey = _hkml.OpenSubKey(device))
+                        return deviceKey.GetSubKeyNames().Select(instance => device + "\\" + instance).ToArray();
+                }))
                 {
 
                     regis = _hkml.OpenSubKey(tmpString);
@@ -160,7 +164,7 @@ namespace RepairUSBTOCOM
                             iFind++;
                         }
                     }
-
+                    regis.Close();
 
                 }
             }
@@ -170,8 +174,8 @@ namespace RepairUSBTOCOM
             }
             finally
             {
-                // The root key is closed on every path. Subkeys opened inside the loop are left to
-                // the garbage collector.
+                // The root key is closed on every path. Each subkey opened inside the loop is
+                // closed at the end of its pass.
                 _hkml.Close();
             }
 
@@ -203,11 +207,12 @@ namespace RepairUSBTOCOM
                         {
                             this.button1.Enabled = true;
                             // The suffix text is stripped first. If the last six characters still
-                            // hold no "COM", the value inside the first pair of double quotes is
-                            // used instead. For example, a value of the form ...\"x\"... gives x.
+                            // hold no "COM" and the value has a double quote, the value inside the
+                            // first pair of double quotes is used instead. For example, a value of
+                            // the form ...\"x\"... gives x.
                             this.yy = entry.vjtAKZy2C().Replace("Weltedex Printer -", "");
 
-                            if (!this.yy.Substring(this.yy.Length - 6, 6).Contains("COM"))
+                            if (!this.yy.Substring(Math.Max(0, this.yy.Length - 6)).Contains("COM") && this.yy.Contains("\""))
                             {
                                 string[] istr = entry.vjtAKZy2C().Split('\"');
                                 this.yy = istr[1];
@@ -218,7 +223,7 @@ namespace RepairUSBTOCOM
                             this.button2.Enabled = true;
                             this.yy2 = entry.vjtAKZy2C().Replace(" (USB Serial Port)", "");
 
-                            if (!this.yy2.Substring(this.yy2.Length - 6, 6).Contains("COM"))
+                            if (!this.yy2.Substring(Math.Max(0, this.yy2.Length - 6)).Contains("COM") && this.yy2.Contains("\""))
                             {
                                 string[] istr = entry.vjtAKZy2C().Split('\"');
                                 this.yy2 = istr[1];
@@ -387,19 +392,22 @@ namespace RepairUSBTOCOM
 
 
         /// <summary>
-        /// Each call creates a new USBMana and adds its handler again. Clicking a flash button
-        /// twice leaves more than one manager raising arrival events.
+        /// The first call creates the USBMana and adds the handler; later clicks of a flash button
+        /// reuse it, so one manager raises the arrival events.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void init()
         {
-            mUSBManager = new USBMana();
-            mUSBManager.OnUSBDeviceArrial += new USBMana.USBDeviceArrialHandler(this.OnUSBDeviceArrial);
-            mUSBManager.Start(false);
-            USBDeviceNotification usbPrinter = new USBDeviceNotification(USBDeviceGuid.USBPRINTER);
-            USBDeviceNotification uSBDFU = new USBDeviceNotification(USBDeviceGuid.USBDFU);
-            mUSBManager.RegisterNotification(uSBDFU);
-            mUSBManager.RegisterNotification(usbPrinter);
+            if (mUSBManager == null)
+            {
+                mUSBManager = new USBMana();
+                mUSBManager.OnUSBDeviceArrial += new USBMana.USBDeviceArrialHandler(this.OnUSBDeviceArrial);
+                mUSBManager.Start(false);
+                USBDeviceNotification usbPrinter = new USBDeviceNotification(USBDeviceGuid.USBPRINTER);
+                USBDeviceNotification uSBDFU = new USBDeviceNotification(USBDeviceGuid.USBDFU);
+                mUSBManager.RegisterNotification(uSBDFU);
+                mUSBManager.RegisterNotification(usbPrinter);
+            }
             // Called directly to start the download thread right after registration.
             button7_Click(null, null);
         }

@@ -106,6 +106,8 @@ namespace RepairUSBTOCOM.Helper
       // Text is decoded with EncodingType, ASCII by default, so bytes above 127 are not kept as
       // sent.
       this.Return = this.EncodingType.GetString(buffer, 0, buffer.Length);
+      if (this.OnComReceiveDataHandler != null)
+        this.OnComReceiveDataHandler(this.Return);
     }
 
     public delegate void ComReceiveDataHandler(string data);
