@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using DalnerixCommon.CheckCode;
 using DalnerixCommunication.Ports;
 using PrinterUtility;
@@ -180,6 +182,31 @@ namespace Tests
             Assert.Equal(USBDeviceGuid.USBDFU, arrived.DeviceInfo.DeviceGuid);
             Assert.Equal(PresentPath(USBDeviceGuid.USBDFU), arrived.DeviceInfo.DevicePath);
             EnterPrinter();
+        }
+
+        [Fact]
+        public void VolumeBroadcastIsNotTakenForADeviceInterface()
+        {
+            Type monitorType = typeof(USBMana).Assembly.GetType("USBMan.MonitorForm");
+            object monitor = Activator.CreateInstance(monitorType);
+            List<DEV_BROADCAST_DEVICEINTERFACE> arrived = new List<DEV_BROADCAST_DEVICEINTERFACE>();
+            Action<DEV_BROADCAST_DEVICEINTERFACE> add = arrived.Add;
+            EventInfo arrival = monitorType.GetEvent("OnDeviceArrival");
+            arrival.AddEventHandler(monitor, Delegate.CreateDelegate(arrival.EventHandlerType, add.Target, add.Method));
+            // DEV_BROADCAST_VOLUME: size 20, device type 2 (volume), reserved, unit mask (drive E),
+            // flags; in a zeroed buffer as long as a device-interface record.
+            byte[] bytes = new byte[Marshal.SizeOf(typeof(DEV_BROADCAST_DEVICEINTERFACE))];
+            BitConverter.GetBytes(20).CopyTo(bytes, 0);
+            BitConverter.GetBytes(2).CopyTo(bytes, 4);
+            BitConverter.GetBytes(1 << 4).CopyTo(bytes, 12);
+            IntPtr volume = Marshal.AllocHGlobal(bytes.Length);
+            Marshal.Copy(bytes, 0, volume, bytes.Length);
+            object[] message = { Message.Create(IntPtr.Zero, 0x0219, (IntPtr)0x8000, volume) };
+
+            monitorType.GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(monitor, message);
+            Marshal.FreeHGlobal(volume);
+
+            Assert.Empty(arrived);
         }
 
         [Fact]

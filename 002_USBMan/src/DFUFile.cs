@@ -108,8 +108,9 @@ namespace USBMan
                 STDFUFILES_CloseDFUFile(fileHandle);
                 fileHandle = IntPtr.Zero;
             }
-            // Clears the shared instance so the next GetInstance builds a new object.
-            dfuFile = null;
+            // Clears the shared instance only if it is this one, so a newer instance stays.
+            if (dfuFile == this)
+                dfuFile = null;
         }
 
         #endregion

@@ -227,6 +227,7 @@ namespace USBMan
                 if (STDFUPRT_NOERROR != (errorCode = STDFUPRT_LaunchOperation(szContext, out opeCode)))
                 {
                     errorInfo = "STDFUPRT_LaunchOperation failed with operation erase";
+                    Marshal.FreeHGlobal(szContext);
                     return;
                 }
                 while (true)
@@ -278,12 +279,23 @@ namespace USBMan
                         STDFUPRT_StopOperation(opeCode, szContext);
                         dfuContext = (DFUThreadContext)Marshal.PtrToStructure(szContext, typeof(DFUThreadContext));
                         dfuContext.Operation = (int)OPERATION_RETURN;
+                        dfuContext.Percent = 0;
                         Marshal.StructureToPtr(dfuContext, szContext, true);
                         if (STDFUPRT_NOERROR != (errorCode = STDFUPRT_LaunchOperation(szContext, out opeCode)))
                         {
                             errorInfo = "STDFUPRT_LaunchOperation failed with operation return";
                             break;
                         }
+                        // The operation thread uses the context until the return ends, so it is
+                        // polled to its end and stopped before the context is freed below.
+                        while (STDFUPRT_NOERROR == STDFUPRT_GetOperationStatus(opeCode, szContext))
+                        {
+                            dfuContext = (DFUThreadContext)Marshal.PtrToStructure(szContext, typeof(DFUThreadContext));
+                            if (STDFUPRT_NOERROR != dfuContext.ErrorCode || 100 == dfuContext.Percent)
+                                break;
+                            Thread.Sleep(100);
+                        }
+                        STDFUPRT_StopOperation(opeCode, szContext);
                         if (null != OnProgress)
                         {
                             OnProgress(dfuContext.Operation, (int)dfuContext.Percent);
@@ -296,19 +308,25 @@ namespace USBMan
                     }
                 }
                
-                // Reached only when the loop breaks; the early returns after launch skip this
-                // free.
+                // Reached when the loop breaks; the early return after a failed launch frees the
+                // context itself.
                 Marshal.FreeHGlobal(szContext);
                 szContext = IntPtr.Zero;
 
             }
             finally
             {
-                // Only the original image and the mapping are destroyed here.
+                // The original image, its copy and the mapping are destroyed here.
                 if (IntPtr.Zero != pImage)
                 {
                     DFUFile.STDFUFILES_DestroyImage(out pImage);
                     pImage = IntPtr.Zero;
+                }
+
+                if (IntPtr.Zero != pImageETS)
+                {
+                    DFUFile.STDFUFILES_DestroyImage(out pImageETS);
+                    pImageETS = IntPtr.Zero;
                 }
 
                 if (IntPtr.Zero != pMapping)

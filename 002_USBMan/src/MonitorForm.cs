@@ -45,7 +45,8 @@ namespace USBMan
             try
             {
                 //it will cause exception with weired marshal error message if handle USBn
-                if (IntPtr.Zero != m.LParam)
+                // Only a device-interface broadcast (dbcc_devicetype at offset 4) has that layout.
+                if (IntPtr.Zero != m.LParam && USBMana.DBT_DEVTYP_DEVICEINTERFACE == Marshal.ReadInt32(m.LParam, 4))
                 {
                     // LParam points to the broadcast header, read here as the device interface
                     // layout.
