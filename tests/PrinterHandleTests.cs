@@ -121,8 +121,9 @@ namespace Tests
             Assert.Equal(EnumType.DownloadStatus.Success, statuses.Last());
             // Column order after the 4-byte size: 2 bytes a column, the green columns first.
             byte[] dots = printer.Written.Last().Skip(4).ToArray();
-            Assert.True(BlackShare(dots.Take(32)) < 0.5, "green half is " + BlackShare(dots.Take(32)) + " black");
-            Assert.True(BlackShare(dots.Skip(32)) >= 0.75, "blue half is " + BlackShare(dots.Skip(32)) + " black");
+            double green = BlackShare(dots.Take(32)), blue = BlackShare(dots.Skip(32));
+            Assert.True(green < 0.5, "green half is " + green + " black");
+            Assert.True(blue >= 0.75, "blue half is " + blue + " black");
         }
 
         static byte[] FontReply(byte[] packet)
