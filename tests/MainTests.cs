@@ -69,7 +69,7 @@ namespace Tests
             object[] args = { null };
             List<DeviceEntry> entries = (List<DeviceEntry>)Private(main, "GetOpenedCOM", args);
             Assert.Null(args[0]);
-            Assert.Equal(new[] { "USB Serial Port", "Weltedex Printer" }, entries.ConvertAll(e => e.fpBRtYr0v()).OrderBy(n => n));
+            Assert.Equal(new[] { "USB Serial Port", "Weltedex Printer" }, entries.ConvertAll(e => e.GetFriendlyName()).OrderBy(n => n));
         }
 
         [Fact]

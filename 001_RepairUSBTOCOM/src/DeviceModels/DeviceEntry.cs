@@ -8,22 +8,22 @@ namespace DeviceModels
         private string friendlyName;
         private string portName;
 
-        public void RDUgpZZIq(string value)
+        public void SetFriendlyName(string value)
         {
             friendlyName = value;
         }
 
-        public void QX6YsGRUv(string value)
+        public void SetPortName(string value)
         {
             portName = value;
         }
 
-        public string fpBRtYr0v()
+        public string GetFriendlyName()
         {
             return friendlyName;
         }
 
-        public string vjtAKZy2C()
+        public string GetPortName()
         {
             return portName;
         }

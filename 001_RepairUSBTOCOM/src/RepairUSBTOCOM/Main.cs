@@ -158,8 +158,8 @@ namespace RepairUSBTOCOM
                         if (IsFileObj != null && friendlyObj != null)
                         {
                             DeviceEntry entry = new DeviceEntry();
-                            entry.RDUgpZZIq(friendlyObj.ToString());
-                            entry.QX6YsGRUv(IsFileObj.ToString());
+                            entry.SetFriendlyName(friendlyObj.ToString());
+                            entry.SetPortName(IsFileObj.ToString());
                             result.Add(entry);
                             iFind++;
                         }
@@ -203,29 +203,29 @@ namespace RepairUSBTOCOM
                     
                     foreach (DeviceEntry entry in strCOMArray)
                     {
-                        if (entry.fpBRtYr0v() == "Weltedex Printer")
+                        if (entry.GetFriendlyName() == "Weltedex Printer")
                         {
                             this.button1.Enabled = true;
                             // The suffix text is stripped first. If the last six characters still
                             // hold no "COM" and the value has a double quote, the value inside the
                             // first pair of double quotes is used instead. For example, a value of
                             // the form ...\"x\"... gives x.
-                            this.yy = entry.vjtAKZy2C().Replace("Weltedex Printer -", "");
+                            this.yy = entry.GetPortName().Replace("Weltedex Printer -", "");
 
                             if (!this.yy.Substring(Math.Max(0, this.yy.Length - 6)).Contains("COM") && this.yy.Contains("\""))
                             {
-                                string[] istr = entry.vjtAKZy2C().Split('\"');
+                                string[] istr = entry.GetPortName().Split('\"');
                                 this.yy = istr[1];
                             }
                         }
-                        if (entry.fpBRtYr0v() == "USB Serial Port")
+                        if (entry.GetFriendlyName() == "USB Serial Port")
                         {
                             this.button2.Enabled = true;
-                            this.yy2 = entry.vjtAKZy2C().Replace(" (USB Serial Port)", "");
+                            this.yy2 = entry.GetPortName().Replace(" (USB Serial Port)", "");
 
                             if (!this.yy2.Substring(Math.Max(0, this.yy2.Length - 6)).Contains("COM") && this.yy2.Contains("\""))
                             {
-                                string[] istr = entry.vjtAKZy2C().Split('\"');
+                                string[] istr = entry.GetPortName().Split('\"');
                                 this.yy2 = istr[1];
                             }
                         }
