@@ -5,11 +5,6 @@ namespace Resources2
     /// </summary>
     public static class StringTable
     {
-        public static string NhpvsbyDlZ(int key)
-        {
-            return string.Empty;
-        }
-
         public static string GetString(int key)
         {
             return string.Empty;

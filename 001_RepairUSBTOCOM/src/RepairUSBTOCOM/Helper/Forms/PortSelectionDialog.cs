@@ -72,70 +72,70 @@ namespace RepairUSBTOCOM.Helper.Forms
       this.SuspendLayout();
       this.portNameLabel.AutoSize = true;
       this.portNameLabel.Location = new Point(28, 28);
-      this.portNameLabel.Name = StringTable.NhpvsbyDlZ(582);
+      this.portNameLabel.Name = StringTable.GetString(582);
       this.portNameLabel.Size = new Size(107, 12);
       this.portNameLabel.TabIndex = 0;
-      this.portNameLabel.Text = StringTable.NhpvsbyDlZ(2348);
+      this.portNameLabel.Text = StringTable.GetString(2348);
       this.portNameComboBox.FormattingEnabled = true;
       this.portNameComboBox.Location = new Point(140, 24);
-      this.portNameComboBox.Name = StringTable.NhpvsbyDlZ(2386);
+      this.portNameComboBox.Name = StringTable.GetString(2386);
       this.portNameComboBox.Size = new Size(121, 20);
       this.portNameComboBox.TabIndex = 1;
       this.baudRateLabel.AutoSize = true;
       this.baudRateLabel.Location = new Point(10, 77);
-      this.baudRateLabel.Name = StringTable.NhpvsbyDlZ(1950);
+      this.baudRateLabel.Name = StringTable.GetString(1950);
       this.baudRateLabel.Size = new Size(125, 12);
       this.baudRateLabel.TabIndex = 2;
-      this.baudRateLabel.Text = StringTable.NhpvsbyDlZ(2408);
+      this.baudRateLabel.Text = StringTable.GetString(2408);
       this.baudRateComboBox.FormattingEnabled = true;
       this.baudRateComboBox.Items.AddRange(new object[]
       {
-        StringTable.NhpvsbyDlZ(2452),
-        StringTable.NhpvsbyDlZ(2464),
-        StringTable.NhpvsbyDlZ(2476),
-        StringTable.NhpvsbyDlZ(2488),
-        StringTable.NhpvsbyDlZ(2502),
-        StringTable.NhpvsbyDlZ(2516),
-        StringTable.NhpvsbyDlZ(2530),
-        StringTable.NhpvsbyDlZ(2544),
-        StringTable.NhpvsbyDlZ(2560),
-        StringTable.NhpvsbyDlZ(2576),
-        StringTable.NhpvsbyDlZ(2592)
+        StringTable.GetString(2452),
+        StringTable.GetString(2464),
+        StringTable.GetString(2476),
+        StringTable.GetString(2488),
+        StringTable.GetString(2502),
+        StringTable.GetString(2516),
+        StringTable.GetString(2530),
+        StringTable.GetString(2544),
+        StringTable.GetString(2560),
+        StringTable.GetString(2576),
+        StringTable.GetString(2592)
       });
       this.baudRateComboBox.Location = new Point(140, 73);
-      this.baudRateComboBox.Name = StringTable.NhpvsbyDlZ(2608);
+      this.baudRateComboBox.Name = StringTable.GetString(2608);
       this.baudRateComboBox.Size = new Size(121, 20);
       this.baudRateComboBox.TabIndex = 3;
       this.stopBitLabel.AutoSize = true;
       this.stopBitLabel.Location = new Point(64, 128);
-      this.stopBitLabel.Name = StringTable.NhpvsbyDlZ(2630);
+      this.stopBitLabel.Name = StringTable.GetString(2630);
       this.stopBitLabel.Size = new Size(71, 12);
       this.stopBitLabel.TabIndex = 6;
-      this.stopBitLabel.Text = StringTable.NhpvsbyDlZ(2646);
+      this.stopBitLabel.Text = StringTable.GetString(2646);
       this.stopBitComboBox.FlatStyle = FlatStyle.System;
       this.stopBitComboBox.FormattingEnabled = true;
       this.stopBitComboBox.Items.AddRange(new object[]
       {
-        StringTable.NhpvsbyDlZ(1140),
-        StringTable.NhpvsbyDlZ(2672),
-        StringTable.NhpvsbyDlZ(2682)
+        StringTable.GetString(1140),
+        StringTable.GetString(2672),
+        StringTable.GetString(2682)
       });
       this.stopBitComboBox.Location = new Point(140, 124);
-      this.stopBitComboBox.Name = StringTable.NhpvsbyDlZ(2688);
+      this.stopBitComboBox.Name = StringTable.GetString(2688);
       this.stopBitComboBox.Size = new Size(121, 20);
       this.stopBitComboBox.TabIndex = 7;
       this.okButton.Location = new Point(36, 174);
-      this.okButton.Name = StringTable.NhpvsbyDlZ(598);
+      this.okButton.Name = StringTable.GetString(598);
       this.okButton.Size = new Size(75, 23);
       this.okButton.TabIndex = 8;
-      this.okButton.Text = StringTable.NhpvsbyDlZ(2710);
+      this.okButton.Text = StringTable.GetString(2710);
       this.okButton.UseVisualStyleBackColor = true;
       this.okButton.Click += new EventHandler(this.OkButton_Click);
       this.cancelButton.Location = new Point(178, 174);
-      this.cancelButton.Name = StringTable.NhpvsbyDlZ(2730);
+      this.cancelButton.Name = StringTable.GetString(2730);
       this.cancelButton.Size = new Size(75, 23);
       this.cancelButton.TabIndex = 9;
-      this.cancelButton.Text = StringTable.NhpvsbyDlZ(2748);
+      this.cancelButton.Text = StringTable.GetString(2748);
       this.cancelButton.UseVisualStyleBackColor = true;
       this.cancelButton.Click += new EventHandler(this.CancelButton_Click);
       this.AutoScaleDimensions = new SizeF(6f, 12f);
@@ -149,7 +149,7 @@ namespace RepairUSBTOCOM.Helper.Forms
       this.Controls.Add(this.baudRateLabel);
       this.Controls.Add(this.portNameComboBox);
       this.Controls.Add(this.portNameLabel);
-      this.Name = StringTable.NhpvsbyDlZ(2768);
+      this.Name = StringTable.GetString(2768);
       this.ResumeLayout(false);
       this.PerformLayout();
     }
