@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using DeviceModels;
 using System.ComponentModel;
 using System.Drawing;
-using System.Runtime.CompilerServices;
 using USBMan;
 using System.Diagnostics;
 using Microsoft.Win32;
@@ -68,7 +67,6 @@ namespace RepairUSBTOCOM
         private Label label2;
        
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Main()
         {
             yy = string.Empty;
@@ -87,7 +85,6 @@ namespace RepairUSBTOCOM
             InitializeComponent();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void Form6_Load(Object sender, EventArgs e)// Form did appear
         {
             // The polling loop never returns, so it runs on a task. Running it on the UI thread
@@ -96,7 +93,6 @@ namespace RepairUSBTOCOM
             task.Start();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void Form1_FormClosing(Object sender, FormClosingEventArgs e)// Form did Closing
         {
             // Ends the whole process, including the polling task and any worker threads still
@@ -111,7 +107,6 @@ namespace RepairUSBTOCOM
         /// exception is passed back through o instead of being thrown, and the entries gathered up
         /// to that point are still returned.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private List<DeviceEntry> GetOpenedCOM(ref Exception o)
         {
             List<DeviceEntry> result = new List<DeviceEntry>();
@@ -182,7 +177,6 @@ namespace RepairUSBTOCOM
             return result;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void UpdateView()
         {
             // Runs until the process exits. Each pass rebuilds the button state from a fresh
@@ -244,7 +238,6 @@ namespace RepairUSBTOCOM
                 Thread.Sleep(1000);
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool ProcessCommand(string str)
         {
 
@@ -264,31 +257,26 @@ namespace RepairUSBTOCOM
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void button1_Click(object sender, EventArgs e)
         {
             Process.Start(yy);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void button2_Click(object sender, EventArgs e)
         {
             Process.Start(yy2);
         }
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void button4_Click(object sender, EventArgs e)
         {
             Process.Start(Environment.CurrentDirectory+ "\\Weltedex Printer.exe");
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void button8_Click(object sender, EventArgs e)
         {
             Process.Start(Environment.CurrentDirectory + "\\PortConfig.exe");
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void button5_Click(object sender, EventArgs e)
         {
 
@@ -308,7 +296,6 @@ namespace RepairUSBTOCOM
             // device coming back in DFU mode is caught.
             init();
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void button5_Click1(object seconds)// Start Timer
         {
             try
@@ -342,7 +329,6 @@ namespace RepairUSBTOCOM
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void button6_Click1(object seconds)// Start Timer
         {
             try
@@ -374,7 +360,6 @@ namespace RepairUSBTOCOM
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void button6_Click(object sender, EventArgs e)
         {
 
@@ -395,7 +380,6 @@ namespace RepairUSBTOCOM
         /// The first call creates the USBMana and adds the handler; later clicks of a flash button
         /// reuse it, so one manager raises the arrival events.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void init()
         {
             if (mUSBManager == null)
@@ -413,7 +397,6 @@ namespace RepairUSBTOCOM
         }
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnUSBDeviceArrial(USBDevice device)
         {
             try
@@ -442,7 +425,6 @@ namespace RepairUSBTOCOM
                 MessageBox.Show(ex.Message);
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void button7_Click(object sender, System.EventArgs e)
         {
 
@@ -453,7 +435,6 @@ namespace RepairUSBTOCOM
             thread.Start(fTile);
 
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void DownLoad(object o)
         {
 
@@ -509,7 +490,6 @@ namespace RepairUSBTOCOM
                 MessageBox.Show(ex.Message);
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void isShowDevice()
         {
             try
@@ -549,7 +529,6 @@ namespace RepairUSBTOCOM
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void DFUDownOnProgress(int status, int percent)
         {
             this.Invoke(new MethodInvoker(delegate
@@ -587,7 +566,6 @@ namespace RepairUSBTOCOM
 
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void DFUDownOnError(string message)
         {
             MessageBox.Show(string.Format("Please insert the machine again{0}", Environment.NewLine + message));
@@ -598,7 +576,6 @@ namespace RepairUSBTOCOM
         /// The dialog is shown on its own background thread, so worker threads are not blocked
         /// waiting for it.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void MessageDialog(object info)
         {
             Thread thread = new Thread(ExecMessageDialog);
@@ -606,7 +583,6 @@ namespace RepairUSBTOCOM
             thread.Start(info);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         void ExecMessageDialog(object info)
         {
             MessageDialog dialog = new MessageDialog(info.ToString());
@@ -614,7 +590,6 @@ namespace RepairUSBTOCOM
             dialog.Dispose();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void button10_Click(object sender, EventArgs e)
         {
 
@@ -702,7 +677,6 @@ namespace RepairUSBTOCOM
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void button9_Click(object sender, EventArgs e)
         {
             try
@@ -782,7 +756,6 @@ namespace RepairUSBTOCOM
 
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void Dispose(bool disposing)
         {
             if (disposing && components != null)
@@ -792,7 +765,6 @@ namespace RepairUSBTOCOM
             base.Dispose(disposing);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void InitializeComponent()
         {
             this.button1 = new System.Windows.Forms.Button();
