@@ -62,9 +62,9 @@ namespace Tests
             Assert.True(enabled("button2"));
             Assert.False(enabled("button8"));
             Assert.False(enabled("button4"));
-            Assert.Equal("PrinterTool.exe", Private(main, "yy"));
+            Assert.Equal("PrinterTool.exe", Private(main, "printerPortName"));
             // A value that is short, has no "COM" and no double quote is taken as it is.
-            Assert.Equal("USB1", Private(main, "yy2"));
+            Assert.Equal("USB1", Private(main, "serialPortName"));
 
             object[] args = { null };
             List<DeviceEntry> entries = (List<DeviceEntry>)Private(main, "GetOpenedCOM", args);

@@ -29,12 +29,12 @@ namespace RepairUSBTOCOM
         /// Target handed to Process.Start by button1. It is filled from the port-name value of the
         /// entry whose friendly name is "Weltedex Printer".
         /// </summary>
-        string yy;
+        string printerPortName;
         /// <summary>
         /// Target handed to Process.Start by button2. It is filled from the entry whose friendly
         /// name is "USB Serial Port".
         /// </summary>
-        string yy2;
+        string serialPortName;
 
         /// <summary>
         /// Firmware image path. The two flash buttons set it before init(), and both the direct
@@ -48,10 +48,10 @@ namespace RepairUSBTOCOM
         private PrinterHandle printerHandle;
 
         /// <summary>
-        /// Set by OnUSBDeviceArrial when the device shows up in DFU mode. isShowDevice polls it to
-        /// know when it can start the upgrade.
+        /// Set by OnUSBDeviceArrial when the device shows up in DFU mode. WaitForDfuDevice polls it
+        /// to know when it can start the upgrade.
         /// </summary>
-        private bool isOpen;
+        private bool dfuDeviceArrived;
 
         private IContainer components;
         private Button button1;
@@ -69,8 +69,8 @@ namespace RepairUSBTOCOM
 
         public Main()
         {
-            yy = string.Empty;
-            yy2 = string.Empty;
+            printerPortName = string.Empty;
+            serialPortName = string.Empty;
 
             DownLoadFile = string.Empty;
             dFUFile = null;
@@ -79,13 +79,13 @@ namespace RepairUSBTOCOM
             usbFilter = null;
             printerHandle = null;
 
-            isOpen = false;
+            dfuDeviceArrived = false;
             components = null;
 
             InitializeComponent();
         }
 
-        private void Form6_Load(Object sender, EventArgs e)// Form did appear
+        private void Main_Load(Object sender, EventArgs e)// Form did appear
         {
             // The polling loop never returns, so it runs on a task. Running it on the UI thread
             // would freeze the form.
@@ -93,7 +93,7 @@ namespace RepairUSBTOCOM
             task.Start();
         }
 
-        private void Form1_FormClosing(Object sender, FormClosingEventArgs e)// Form did Closing
+        private void Main_FormClosing(Object sender, FormClosingEventArgs e)// Form did Closing
         {
             // Ends the whole process, including the polling task and any worker threads still
             // running.
@@ -111,55 +111,53 @@ namespace RepairUSBTOCOM
         {
             List<DeviceEntry> result = new List<DeviceEntry>();
 
-            String isFileSrting = null;
+            String mfg = null;
 
-            object IsFileObj = null;
+            object portNameObj = null;
             object friendlyObj = null;
             object mfgObj = null;
 
-            RegistryKey regis = null;
-            int iFind = 0;
+            RegistryKey instanceKey = null;
 
-            RegistryKey _hkml = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum\\USB");
+            RegistryKey usbKey = Registry.LocalMachine.OpenSubKey("SYSTEM\\CurrentControlSet\\Enum\\USB");
             try
             {
                 
                 // The values live on the instance subkeys of each device key, so the loop walks
                 // them as "device\instance" paths.
-                foreach (string tmpString in _hkml.GetSubKeyNames().SelectMany(device =>
+                foreach (string instancePath in usbKey.GetSubKeyNames().SelectMany(device =>
                 {
-                    using (RegistryKey deviceKey = _hkml.OpenSubKey(device))
+                    using (RegistryKey deviceKey = usbKey.OpenSubKey(device))
                         return deviceKey.GetSubKeyNames().Select(instance => device + "\\" + instance).ToArray();
                 }))
                 {
 
-                    regis = _hkml.OpenSubKey(tmpString);
+                    instanceKey = usbKey.OpenSubKey(instancePath);
 
-                    friendlyObj = regis.GetValue("FriendlyName");
-                    IsFileObj = regis.GetValue("PortName");
-                    mfgObj = regis.GetValue("Mfg");
-                    bool isF = false;
+                    friendlyObj = instanceKey.GetValue("FriendlyName");
+                    portNameObj = instanceKey.GetValue("PortName");
+                    mfgObj = instanceKey.GetValue("Mfg");
+                    bool isMakerEntry = false;
                     if (mfgObj != null)
                     {
-                        isFileSrting = mfgObj.ToString();
-                        // A match here sets isF, so the entry is dropped even if it has a port
-                        // name.
-                        if (isFileSrting == "WELTEDEXLABEL" || isFileSrting == "DALNERIX")
-                            isF = true;
+                        mfg = mfgObj.ToString();
+                        // A match here sets isMakerEntry, so the entry is dropped even if it has a
+                        // port name.
+                        if (mfg == "WELTEDEXLABEL" || mfg == "DALNERIX")
+                            isMakerEntry = true;
                     }
 
-                    if (isF == false)
+                    if (isMakerEntry == false)
                     {
-                        if (IsFileObj != null && friendlyObj != null)
+                        if (portNameObj != null && friendlyObj != null)
                         {
                             DeviceEntry entry = new DeviceEntry();
                             entry.SetFriendlyName(friendlyObj.ToString());
-                            entry.SetPortName(IsFileObj.ToString());
+                            entry.SetPortName(portNameObj.ToString());
                             result.Add(entry);
-                            iFind++;
                         }
                     }
-                    regis.Close();
+                    instanceKey.Close();
 
                 }
             }
@@ -171,7 +169,7 @@ namespace RepairUSBTOCOM
             {
                 // The root key is closed on every path. Each subkey opened inside the loop is
                 // closed at the end of its pass.
-                _hkml.Close();
+                usbKey.Close();
             }
 
             return result;
@@ -185,7 +183,7 @@ namespace RepairUSBTOCOM
             {
                 
                 Exception exception = null;
-                List<DeviceEntry> strCOMArray = this.GetOpenedCOM(ref exception);
+                List<DeviceEntry> entries = this.GetOpenedCOM(ref exception);
 
                 // This runs on the UI thread through Invoke. Both launch buttons start disabled,
                 // so a device that has gone away turns its button off on the next pass.
@@ -195,7 +193,7 @@ namespace RepairUSBTOCOM
                     this.button1.Enabled = false;
                     this.button2.Enabled = false;
                     
-                    foreach (DeviceEntry entry in strCOMArray)
+                    foreach (DeviceEntry entry in entries)
                     {
                         if (entry.GetFriendlyName() == "Weltedex Printer")
                         {
@@ -204,23 +202,23 @@ namespace RepairUSBTOCOM
                             // hold no "COM" and the value has a double quote, the value inside the
                             // first pair of double quotes is used instead. For example, a value of
                             // the form ...\"x\"... gives x.
-                            this.yy = entry.GetPortName().Replace("Weltedex Printer -", "");
+                            this.printerPortName = entry.GetPortName().Replace("Weltedex Printer -", "");
 
-                            if (!this.yy.Substring(Math.Max(0, this.yy.Length - 6)).Contains("COM") && this.yy.Contains("\""))
+                            if (!this.printerPortName.Substring(Math.Max(0, this.printerPortName.Length - 6)).Contains("COM") && this.printerPortName.Contains("\""))
                             {
                                 string[] istr = entry.GetPortName().Split('\"');
-                                this.yy = istr[1];
+                                this.printerPortName = istr[1];
                             }
                         }
                         if (entry.GetFriendlyName() == "USB Serial Port")
                         {
                             this.button2.Enabled = true;
-                            this.yy2 = entry.GetPortName().Replace(" (USB Serial Port)", "");
+                            this.serialPortName = entry.GetPortName().Replace(" (USB Serial Port)", "");
 
-                            if (!this.yy2.Substring(Math.Max(0, this.yy2.Length - 6)).Contains("COM") && this.yy2.Contains("\""))
+                            if (!this.serialPortName.Substring(Math.Max(0, this.serialPortName.Length - 6)).Contains("COM") && this.serialPortName.Contains("\""))
                             {
                                 string[] istr = entry.GetPortName().Split('\"');
-                                this.yy2 = istr[1];
+                                this.serialPortName = istr[1];
                             }
                         }
                     }
@@ -259,12 +257,12 @@ namespace RepairUSBTOCOM
 
         private void button1_Click(object sender, EventArgs e)
         {
-            Process.Start(yy);
+            Process.Start(printerPortName);
         }
 
         private void button2_Click(object sender, EventArgs e)
         {
-            Process.Start(yy2);
+            Process.Start(serialPortName);
         }
 
 
@@ -285,7 +283,7 @@ namespace RepairUSBTOCOM
             DownLoadFile = Environment.CurrentDirectory + "\\GP2130TIII.bin";
 
             this.button5.Enabled = false;
-            ParameterizedThreadStart parameterizedThreadStart = new ParameterizedThreadStart(button5_Click1);
+            ParameterizedThreadStart parameterizedThreadStart = new ParameterizedThreadStart(button5_CountDown);
             Thread thread = new Thread(parameterizedThreadStart);
             // Starts a 30-second countdown shown on the button, which keeps the button disabled
             // until the countdown ends.
@@ -296,7 +294,7 @@ namespace RepairUSBTOCOM
             // device coming back in DFU mode is caught.
             init();
         }
-        private void button5_Click1(object seconds)// Start Timer
+        private void button5_CountDown(object seconds)// Start Timer
         {
             try
             {
@@ -329,7 +327,7 @@ namespace RepairUSBTOCOM
             }
         }
 
-        private void button6_Click1(object seconds)// Start Timer
+        private void button6_CountDown(object seconds)// Start Timer
         {
             try
             {
@@ -367,7 +365,7 @@ namespace RepairUSBTOCOM
             DownLoadFile = Environment.CurrentDirectory + "\\GP-C88251.bin";
 
             this.button6.Enabled = false;
-            ParameterizedThreadStart parameterizedThreadStart = new ParameterizedThreadStart(button6_Click1);
+            ParameterizedThreadStart parameterizedThreadStart = new ParameterizedThreadStart(button6_CountDown);
             Thread thread = new Thread(parameterizedThreadStart);
             thread.Start(30);
 
@@ -393,7 +391,7 @@ namespace RepairUSBTOCOM
                 mUSBManager.RegisterNotification(usbPrinter);
             }
             // Called directly to start the download thread right after registration.
-            button7_Click(null, null);
+            StartDownload(null, null);
         }
 
 
@@ -416,7 +414,7 @@ namespace RepairUSBTOCOM
                         dFUFile.LoadFromFile(DownLoadFile.Trim());
                         uSBDevice = device;
 
-                        isOpen = true;
+                        dfuDeviceArrived = true;
                     }
                 }
             }
@@ -425,14 +423,14 @@ namespace RepairUSBTOCOM
                 MessageBox.Show(ex.Message);
             }
         }
-        private void button7_Click(object sender, System.EventArgs e)
+        private void StartDownload(object sender, System.EventArgs e)
         {
 
-            string fTile = DownLoadFile.Trim();
+            string filePath = DownLoadFile.Trim();
             // Background thread, so it does not keep the process alive when the form closes.
             Thread thread = new Thread(DownLoad);
             thread.IsBackground = true;
-            thread.Start(fTile);
+            thread.Start(filePath);
 
         }
         private void DownLoad(object o)
@@ -457,7 +455,7 @@ namespace RepairUSBTOCOM
 
                 }
 
-                string IsFile = o.ToString();
+                string filePath = o.ToString();
                 usbFilter = new USBDeviceInfo(USBDeviceGuid.USBDFU);
                 usbFilter.GetInfo();
                 // A null DevicePath means no DFU device is attached yet.
@@ -466,15 +464,16 @@ namespace RepairUSBTOCOM
                     byte[] send = { 0x1D, 0x75, 0x55, 0xAA };
                     printerHandle.WriteData(send);
                    
-                    isOpen = false;
-                    Thread thread = new Thread(isShowDevice);
+                    dfuDeviceArrived = false;
+                    Thread thread = new Thread(WaitForDfuDevice);
                     thread.IsBackground = true;
                     thread.Start();
-                    // Returns early. The upgrade continues in isShowDevice once isOpen turns true.
+                    // Returns early. The upgrade continues in WaitForDfuDevice once dfuDeviceArrived
+                    // turns true.
                     return;
                 }
                 dFUFile = DFUFile.GetInstance();
-                dFUFile.LoadFromFile(IsFile);
+                dFUFile.LoadFromFile(filePath);
 
                 if (usbFilter.DevicePath != null)
                 {
@@ -490,7 +489,7 @@ namespace RepairUSBTOCOM
                 MessageBox.Show(ex.Message);
             }
         }
-        private void isShowDevice()
+        private void WaitForDfuDevice()
         {
             try
             {
@@ -499,7 +498,7 @@ namespace RepairUSBTOCOM
                 while (true)
                 {
                     System.Threading.Thread.Sleep(200);
-                    if (isOpen == true)
+                    if (dfuDeviceArrived == true)
                         break;
 
                     TimeSpan ts = DateTime.Now.Subtract(startTime);
@@ -879,8 +878,8 @@ namespace RepairUSBTOCOM
             this.Font = new System.Drawing.Font("", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.Name = "Main";
             this.Text = "";
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form1_FormClosing);
-            this.Load += new System.EventHandler(this.Form6_Load);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Main_FormClosing);
+            this.Load += new System.EventHandler(this.Main_Load);
             this.ResumeLayout(false);
         }
     }
