@@ -443,8 +443,7 @@ namespace RepairUSBTOCOM
                 if (printerHandle == null)
                 {
                     printerHandle = new PrinterHandle();
-                    DalnerixCommunication.PrinterObject portConnection_k = new DalnerixCommunication.Ports.UsbObject();
-                    printerHandle.SetPrinter(portConnection_k);
+                    printerHandle.SetPrinter(new DalnerixCommunication.Ports.UsbObject());
 
                 }
 
@@ -534,20 +533,20 @@ namespace RepairUSBTOCOM
             {
                 try
                 {
-                    if (3 == status)
+                    if (DFUUpgrader.OPERATION_ERASE == status)
                     {
                         if (percent == 100)
                             progressBar1.Value = 0;
                         else
                             progressBar1.Value = percent;
                     }
-                    if ((4 == status) || (1 == status))
+                    if ((DFUUpgrader.OPERATION_UPGRADE == status) || (DFUUpgrader.OPERATION_RETURN == status))
                     {
 
                         progressBar1.Value = percent;
                     }
 
-                    if(1 == status)
+                    if(DFUUpgrader.OPERATION_RETURN == status)
                     {
                         progressBar1.Value = percent;
                         MessageBox.Show("Please wait, don't disconnect power until program detects DEVICE_RESET !!!");
@@ -606,8 +605,6 @@ namespace RepairUSBTOCOM
                     {
                         // Opens with 8 data bits and a 5000 timeout value.
                         port.OpenPort(f._portName, f._boudRate, 8, f._stopBit, 5000);
-
-                        byte[] r = new byte[1];
 
                         byte[] senbuffer1 = new byte[10];
                         senbuffer1[0] = 0x1D;
@@ -685,14 +682,11 @@ namespace RepairUSBTOCOM
                 if (printerHandle == null)
                 {
                     printerHandle = new PrinterHandle();
-                    DalnerixCommunication.PrinterObject portConnection_k = new DalnerixCommunication.Ports.UsbObject();
-                    printerHandle.SetPrinter(portConnection_k);
+                    printerHandle.SetPrinter(new DalnerixCommunication.Ports.UsbObject());
 
                 }
 
 
-
-                byte[] r = new byte[1];
 
                 byte[] senbuffer1 = new byte[10];
                 senbuffer1[0] = 0x1D;
@@ -709,7 +703,7 @@ namespace RepairUSBTOCOM
                 System.Threading.Thread.Sleep(20);
                 // An empty reply makes r[0] throw, and the catch below shows the same "not
                 // identified" message.
-                r = printerHandle.ReadData();
+                byte[] r = printerHandle.ReadData();
                 if (r[0] != 0x31)
                 {
                     MessageBox.Show("Printer was not identified. Please check USB Cable connection is a connected state.");
@@ -741,7 +735,6 @@ namespace RepairUSBTOCOM
                 printerHandle.WriteData(senbuffer1.Take(9).ToArray());
 
 
-                byte[] senbuffer2 = new byte[3];
               
                     System.Windows.Forms.MessageBox.Show("PORT is Closed.\r\nTransaction completed.");
                 
