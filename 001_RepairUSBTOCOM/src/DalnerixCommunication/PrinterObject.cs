@@ -100,10 +100,10 @@ namespace DalnerixCommunication
             // before comparison. Any further fields are not used here. A null setting throws
             // NullReferenceException.
             string[] strArray = strPortSetting.Split(new char[] { ',' });
-            string text1 = strArray[0].Trim().ToUpper();
+            string portType = strArray[0].Trim().ToUpper();
             // Only the type held at index 0 of the string table is supported, and the only object
             // created is a UsbObject. Every other type falls through to the exception.
-            if (text1 == Resources2.StringTable.GetString(0))
+            if (portType == Resources2.StringTable.GetString(0))
             {
                 return new UsbObject();
             }
