@@ -186,7 +186,7 @@ namespace USBMan
                     errorInfo = "STDFUPRT_CreateMappingFromDevice failed";
                     return;
                 }
-                if (STDFUPRT_NOERROR != (errorCode = DFUFile.STDFUFILES_ReadImageFromDFUFile(dfuFile.FileHandle, (int)0, out pImage)))
+                if (STDFUPRT_NOERROR != (errorCode = DFUFile.STDFUFILES_ReadImageFromDFUFile(dfuFile.FileHandle, 0, out pImage)))
                 {
                     errorInfo = "STDFUFILES_ReadImageFromDFUFile failed";
                     return;
@@ -199,13 +199,13 @@ namespace USBMan
                     errorInfo = "STDFUFILES_DuplicateImage failed";
                     return;
                 }
-                if (STDFUPRT_NOERROR != (errorCode = DFUFile.STDFUFILES_FilterImageForOperation(pImageETS, pMapping, OPERATION_UPGRADE, (int)(0))))
+                if (STDFUPRT_NOERROR != (errorCode = DFUFile.STDFUFILES_FilterImageForOperation(pImageETS, pMapping, OPERATION_UPGRADE, 0)))
                 {
                     errorInfo = "STDFUFILES_FilterImageForOperation failed with operation upgrade";
                     return;
                 }
 
-                if (STDFUPRT_NOERROR != (errorCode = DFUFile.STDFUFILES_FilterImageForOperation(pImage, pMapping, OPERATION_ERASE, (int)(0))))
+                if (STDFUPRT_NOERROR != (errorCode = DFUFile.STDFUFILES_FilterImageForOperation(pImage, pMapping, OPERATION_ERASE, 0)))
                 {
                     errorInfo = "STDFUFILES_FilterImageForOperation failed with operation erase";
                     return;
@@ -216,7 +216,7 @@ namespace USBMan
                 dfuContext.DfuGUID = GUID_DFU;
                 dfuContext.AppGUID = GUID_APP;
                 dfuContext.Operation = (int)OPERATION_ERASE;
-                dfuContext.bDontSendFFTransfersForUpgrade = (int)0;
+                dfuContext.bDontSendFFTransfersForUpgrade = 0;
                 dfuContext.hImage = pImage;
 
                 // The context lives in unmanaged memory because the native operation thread reads
@@ -298,13 +298,13 @@ namespace USBMan
                         STDFUPRT_StopOperation(opeCode, szContext);
                         if (null != OnProgress)
                         {
-                            OnProgress(dfuContext.Operation, (int)dfuContext.Percent);
+                            OnProgress(dfuContext.Operation, dfuContext.Percent);
                         }
                         break;
                     }
                     if (null != OnProgress)
                     {
-                        OnProgress(dfuContext.Operation, (int)dfuContext.Percent);
+                        OnProgress(dfuContext.Operation, dfuContext.Percent);
                     }
                 }
                
@@ -335,7 +335,7 @@ namespace USBMan
                     pMapping = IntPtr.Zero;
                 }
 
-                if (STDFUPRT_NOERROR != errorCode ||  STDFUPRT_NOERROR != errorCode)
+                if (STDFUPRT_NOERROR != errorCode)
                 {
                     if (null != OnError)
                     {
