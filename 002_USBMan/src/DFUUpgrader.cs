@@ -221,13 +221,13 @@ namespace USBMan
 
                 // The context lives in unmanaged memory because the native operation thread reads
                 // and writes it while this loop polls.
-                IntPtr szContext = Marshal.AllocHGlobal(Marshal.SizeOf(dfuContext));
-                Marshal.StructureToPtr(dfuContext, szContext, true);
+                IntPtr pContext = Marshal.AllocHGlobal(Marshal.SizeOf(dfuContext));
+                Marshal.StructureToPtr(dfuContext, pContext, true);
                 UInt32 opeCode;
-                if (STDFUPRT_NOERROR != (errorCode = STDFUPRT_LaunchOperation(szContext, out opeCode)))
+                if (STDFUPRT_NOERROR != (errorCode = STDFUPRT_LaunchOperation(pContext, out opeCode)))
                 {
                     errorInfo = "STDFUPRT_LaunchOperation failed with operation erase";
-                    Marshal.FreeHGlobal(szContext);
+                    Marshal.FreeHGlobal(pContext);
                     return;
                 }
                 while (true)
@@ -235,18 +235,18 @@ namespace USBMan
                     // Polls every 100 ms; Percent and ErrorCode are read back from the shared
                     // memory each time.
                     Thread.Sleep(100);
-                    if (STDFUPRT_NOERROR != (errorCode = STDFUPRT_GetOperationStatus(opeCode, szContext)))
+                    if (STDFUPRT_NOERROR != (errorCode = STDFUPRT_GetOperationStatus(opeCode, pContext)))
                     {
                         errorInfo = "STDFUPRT_GetOperationStatus failed";
                         break;
                     }
-                    dfuContext = (DFUThreadContext)Marshal.PtrToStructure(szContext, typeof(DFUThreadContext));
+                    dfuContext = (DFUThreadContext)Marshal.PtrToStructure(pContext, typeof(DFUThreadContext));
                     // An error code is ignored while the device reports state 4, so the loop keeps
                     // polling instead of stopping.
                     if (STDFUPRT_NOERROR != (errorCode = dfuContext.ErrorCode)
                         && 4 != dfuContext.LastDFUStatus.bState)
                     {
-                        STDFUPRT_StopOperation(opeCode, szContext);
+                        STDFUPRT_StopOperation(opeCode, pContext);
                         errorInfo = string.Format("errorcode = {0}, state = {1}, status = {2}",
                             dfuContext.ErrorCode,
                             dfuContext.LastDFUStatus.bState,
@@ -258,17 +258,17 @@ namespace USBMan
                     // with the filtered copy and Percent reset to 0.
                     if (OPERATION_ERASE == dfuContext.Operation && 100 == dfuContext.Percent)
                     {
-                        STDFUPRT_StopOperation(opeCode, szContext);
+                        STDFUPRT_StopOperation(opeCode, pContext);
 
                         // Re-read after StopOperation so the fields the library wrote are kept
                         // before the operation changes.
-                        dfuContext = (DFUThreadContext)Marshal.PtrToStructure(szContext, typeof(DFUThreadContext));
+                        dfuContext = (DFUThreadContext)Marshal.PtrToStructure(pContext, typeof(DFUThreadContext));
                         dfuContext.Operation = (int)OPERATION_UPGRADE;
                         dfuContext.hImage = pImageETS;
                         dfuContext.Percent = 0;
-                        Marshal.StructureToPtr(dfuContext, szContext, true);
+                        Marshal.StructureToPtr(dfuContext, pContext, true);
 
-                        if (STDFUPRT_NOERROR != (errorCode = STDFUPRT_LaunchOperation(szContext, out opeCode)))
+                        if (STDFUPRT_NOERROR != (errorCode = STDFUPRT_LaunchOperation(pContext, out opeCode)))
                         {
                             errorInfo = "STDFUPRT_LaunchOperation failed with operation upgrade";
                             break;
@@ -276,26 +276,26 @@ namespace USBMan
                     }
                     else if (OPERATION_UPGRADE == dfuContext.Operation && 100 == dfuContext.Percent)
                     {
-                        STDFUPRT_StopOperation(opeCode, szContext);
-                        dfuContext = (DFUThreadContext)Marshal.PtrToStructure(szContext, typeof(DFUThreadContext));
+                        STDFUPRT_StopOperation(opeCode, pContext);
+                        dfuContext = (DFUThreadContext)Marshal.PtrToStructure(pContext, typeof(DFUThreadContext));
                         dfuContext.Operation = (int)OPERATION_RETURN;
                         dfuContext.Percent = 0;
-                        Marshal.StructureToPtr(dfuContext, szContext, true);
-                        if (STDFUPRT_NOERROR != (errorCode = STDFUPRT_LaunchOperation(szContext, out opeCode)))
+                        Marshal.StructureToPtr(dfuContext, pContext, true);
+                        if (STDFUPRT_NOERROR != (errorCode = STDFUPRT_LaunchOperation(pContext, out opeCode)))
                         {
                             errorInfo = "STDFUPRT_LaunchOperation failed with operation return";
                             break;
                         }
                         // The operation thread uses the context until the return ends, so it is
                         // polled to its end and stopped before the context is freed below.
-                        while (STDFUPRT_NOERROR == STDFUPRT_GetOperationStatus(opeCode, szContext))
+                        while (STDFUPRT_NOERROR == STDFUPRT_GetOperationStatus(opeCode, pContext))
                         {
-                            dfuContext = (DFUThreadContext)Marshal.PtrToStructure(szContext, typeof(DFUThreadContext));
+                            dfuContext = (DFUThreadContext)Marshal.PtrToStructure(pContext, typeof(DFUThreadContext));
                             if (STDFUPRT_NOERROR != dfuContext.ErrorCode || 100 == dfuContext.Percent)
                                 break;
                             Thread.Sleep(100);
                         }
-                        STDFUPRT_StopOperation(opeCode, szContext);
+                        STDFUPRT_StopOperation(opeCode, pContext);
                         if (null != OnProgress)
                         {
                             OnProgress(dfuContext.Operation, dfuContext.Percent);
@@ -310,8 +310,8 @@ namespace USBMan
                
                 // Reached when the loop breaks; the early return after a failed launch frees the
                 // context itself.
-                Marshal.FreeHGlobal(szContext);
-                szContext = IntPtr.Zero;
+                Marshal.FreeHGlobal(pContext);
+                pContext = IntPtr.Zero;
 
             }
             finally
