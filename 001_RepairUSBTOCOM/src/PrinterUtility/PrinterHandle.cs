@@ -196,7 +196,7 @@ namespace PrinterUtility
         /// <returns></returns>
         public bool GetKeyParam(byte byteParaLevel, UInt16 intParaKey, byte byteParaLength, Encoding encoding, out String strValue)
         {
-            byte[] byteSend = CommonCommand.GetCommand_GetKey(byteParaLevel, (UInt16)intParaKey, byteParaLength);
+            byte[] byteSend = CommonCommand.GetCommand_GetKey(byteParaLevel, intParaKey, byteParaLength);
             _objPrinter.WriteData(byteSend);
             byte[] byteKeyValue = _objPrinter.ReadData();
 
@@ -223,7 +223,7 @@ namespace PrinterUtility
         /// <returns>布尔值，读取成功返回真，否则假</returns>
         public bool GetKeyParam(byte byteParaLevel, UInt16 intParaKey, out sbyte sbyteValue)
         {
-            byte[] byteSend = CommonCommand.GetCommand_GetKey(byteParaLevel, (UInt16)intParaKey, 1);
+            byte[] byteSend = CommonCommand.GetCommand_GetKey(byteParaLevel, intParaKey, 1);
             _objPrinter.WriteData(byteSend);
 
             byte[] byteKeyValue = _objPrinter.ReadData();
@@ -253,7 +253,7 @@ namespace PrinterUtility
         /// <returns>布尔值，读取成功返回真，否则假</returns>
         public bool GetKeyParam(byte byteParaLevel, UInt16 intParaKey, out byte byteValue)
         {
-            byte[] byteSend = CommonCommand.GetCommand_GetKey(byteParaLevel, (UInt16)intParaKey, 1);
+            byte[] byteSend = CommonCommand.GetCommand_GetKey(byteParaLevel, intParaKey, 1);
             _objPrinter.WriteData(byteSend);
 
             byte[] byteKeyValue = _objPrinter.ReadData();
@@ -280,7 +280,7 @@ namespace PrinterUtility
         /// <returns>布尔值，读取成功返回真，否则假</returns>
         public bool GetKeyParam(byte byteParaLevel, UInt16 intParaKey, out Int16 intValue)
         {
-            byte[] byteValue = CommonCommand.GetCommand_GetKey(byteParaLevel, (UInt16)intParaKey, 2);
+            byte[] byteValue = CommonCommand.GetCommand_GetKey(byteParaLevel, intParaKey, 2);
             _objPrinter.WriteData(byteValue);
 
             byte[] byteKeyValue = _objPrinter.ReadData();
@@ -308,7 +308,7 @@ namespace PrinterUtility
         /// <returns>布尔值，读取成功返回真，否则假</returns>
         public bool GetKeyParam(byte byteParaLevel, UInt16 intParaKey, out UInt16 intValue)
         {
-            byte[] byteValue = CommonCommand.GetCommand_GetKey(byteParaLevel, (UInt16)intParaKey, 2);
+            byte[] byteValue = CommonCommand.GetCommand_GetKey(byteParaLevel, intParaKey, 2);
             _objPrinter.WriteData(byteValue);
 
             byte[] byteKeyValue = _objPrinter.ReadData();
@@ -334,7 +334,7 @@ namespace PrinterUtility
         /// <returns>布尔值，读取成功返回真，否则假</returns>
         public bool GetKeyParam(byte byteParaLevel, UInt16 intParaKey, out Int32 intValue)
         {
-            byte[] byteValue = CommonCommand.GetCommand_GetKey(byteParaLevel, (UInt16)intParaKey, 4);
+            byte[] byteValue = CommonCommand.GetCommand_GetKey(byteParaLevel, intParaKey, 4);
             _objPrinter.WriteData(byteValue);
 
             byte[] byteKeyValue = _objPrinter.ReadData();
@@ -360,7 +360,7 @@ namespace PrinterUtility
         /// <returns>布尔值，读取成功返回真，否则假</returns>
         public bool GetKeyParam(byte byteParaLevel, UInt16 intParaKey, out UInt32 intValue)
         {
-            byte[] byteValue = CommonCommand.GetCommand_GetKey(byteParaLevel, (UInt16)intParaKey, 4);
+            byte[] byteValue = CommonCommand.GetCommand_GetKey(byteParaLevel, intParaKey, 4);
             _objPrinter.WriteData(byteValue);
 
             byte[] byteKeyValue = _objPrinter.ReadData();
@@ -388,7 +388,7 @@ namespace PrinterUtility
         {
             // The length of the array passed in sets how many bytes are requested. On a length
             // mismatch the reply is still handed back, with false returned.
-            byte[] byteSend = CommonCommand.GetCommand_GetKey(byteParaLevel, (UInt16)intParaKey, (byte)byteValue.Length);
+            byte[] byteSend = CommonCommand.GetCommand_GetKey(byteParaLevel, intParaKey, (byte)byteValue.Length);
             _objPrinter.WriteData(byteSend);
             byte[] byteKeyValue = _objPrinter.ReadData();
 
@@ -421,7 +421,7 @@ namespace PrinterUtility
             byte[] byteByte = encoding.GetBytes(strValue);
             byte[] byteValue = new byte[byteParaLength];
             Array.Copy(byteByte, 0, byteValue, 0, Math.Min(byteByte.Length, byteValue.Length));
-            byte[] byteSend = CommonCommand.GetCommand_SetKey(byteParaLevel, (UInt16)intParaKey, byteValue);
+            byte[] byteSend = CommonCommand.GetCommand_SetKey(byteParaLevel, intParaKey, byteValue);
 
             _objPrinter.WriteData(byteSend);
 
@@ -442,12 +442,12 @@ namespace PrinterUtility
             byte bytTemp = 0;
             // Stores the two's-complement byte. Example: -1 becomes 255.
             if (sbyteValue < 0)
-                bytTemp = (byte)((int)sbyteValue + 256);
+                bytTemp = (byte)(sbyteValue + 256);
             else
                 bytTemp = (byte)sbyteValue;
             byteValue[0] = bytTemp;
 
-            byte[] byteSend = CommonCommand.GetCommand_SetKey(byteParaLevel, (UInt16)intParaKey, byteValue);
+            byte[] byteSend = CommonCommand.GetCommand_SetKey(byteParaLevel, intParaKey, byteValue);
             _objPrinter.WriteData(byteSend);
 
             byte[] byteResult = _objPrinter.ReadData();
@@ -465,7 +465,7 @@ namespace PrinterUtility
         {
             byte[] byteValues = new byte[1];
             byteValues[0] = byteValue;
-            byte[] byteSend = CommonCommand.GetCommand_SetKey(byteParaLevel, (UInt16)intParaKey, byteValues);
+            byte[] byteSend = CommonCommand.GetCommand_SetKey(byteParaLevel, intParaKey, byteValues);
             _objPrinter.WriteData(byteSend);
 
             byte[] byteResult = _objPrinter.ReadData();
@@ -483,7 +483,7 @@ namespace PrinterUtility
         {
             // Sent in host byte order, matching how the GetKeyParam overloads decode it.
             byte[] byteValue = BitConverter.GetBytes(intValue);
-            byte[] byteSend = CommonCommand.GetCommand_SetKey(byteParaLevel, (UInt16)intParaKey, byteValue);
+            byte[] byteSend = CommonCommand.GetCommand_SetKey(byteParaLevel, intParaKey, byteValue);
             _objPrinter.WriteData(byteSend);
 
             byte[] byteResult = _objPrinter.ReadData();
@@ -500,7 +500,7 @@ namespace PrinterUtility
         public DorveNor.SetKeyStatus SetKeyParam(byte byteParaLevel, UInt16 intParaKey, UInt16 intValue)
         {
             byte[] byteValue = BitConverter.GetBytes(intValue);
-            byte[] byteSend = CommonCommand.GetCommand_SetKey(byteParaLevel, (UInt16)intParaKey, byteValue);
+            byte[] byteSend = CommonCommand.GetCommand_SetKey(byteParaLevel, intParaKey, byteValue);
             _objPrinter.WriteData(byteSend);
             byte[] byteResult = _objPrinter.ReadData();
             return CommonCommand.CheckSetKeyStatus(intParaKey, byteResult);
@@ -516,7 +516,7 @@ namespace PrinterUtility
         public DorveNor.SetKeyStatus SetKeyParam(byte byteParaLevel, UInt16 intParaKey, Int32 intValue)
         {
             byte[] byteValue = BitConverter.GetBytes(intValue);
-            byte[] byteSend = CommonCommand.GetCommand_SetKey(byteParaLevel, (UInt16)intParaKey, byteValue);
+            byte[] byteSend = CommonCommand.GetCommand_SetKey(byteParaLevel, intParaKey, byteValue);
             _objPrinter.WriteData(byteSend);
             byte[] byteResult = _objPrinter.ReadData();
             return CommonCommand.CheckSetKeyStatus(intParaKey, byteResult);
@@ -532,7 +532,7 @@ namespace PrinterUtility
         public DorveNor.SetKeyStatus SetKeyParam(byte byteParaLevel, UInt16 intParaKey, UInt32 intValue)
         {
             byte[] byteValue = BitConverter.GetBytes(intValue);
-            byte[] byteSend = CommonCommand.GetCommand_SetKey(byteParaLevel, (UInt16)intParaKey, byteValue);
+            byte[] byteSend = CommonCommand.GetCommand_SetKey(byteParaLevel, intParaKey, byteValue);
 
             _objPrinter.WriteData(byteSend);
             byte[] byteResult = _objPrinter.ReadData();
@@ -549,7 +549,7 @@ namespace PrinterUtility
         public DorveNor.SetKeyStatus SetKeyParam(byte byteParaLevel, UInt16 intParaKey, byte[] byteValue)
         {
             byte[] byteValues = byteValue;
-            byte[] byteSend = CommonCommand.GetCommand_SetKey(byteParaLevel, (UInt16)intParaKey, byteValues);
+            byte[] byteSend = CommonCommand.GetCommand_SetKey(byteParaLevel, intParaKey, byteValues);
             _objPrinter.WriteData(byteSend);
             byte[] byteResult = _objPrinter.ReadData();
             return CommonCommand.CheckSetKeyStatus(intParaKey, byteResult);
@@ -809,11 +809,11 @@ namespace PrinterUtility
                         // packets starts at 2048.
                         byt = BitConverter.GetBytes((int)(i * intPacketMaxLen));
                         Array.Copy(byt, 0, cmd, 17, byt.Length);
-                        byt = BitConverter.GetBytes((int)(singlePacketSize));
+                        byt = BitConverter.GetBytes(singlePacketSize);
                         Array.Copy(byt, 0, cmd, 21, byt.Length);
 
                         // The CRC covers only the payload bytes from offset 29 on, not the header.
-                        uint uintCheckCrc32_1 = CheckCrc.GetCrc32_1(cmd, 29, (uint)singlePacketSize);
+                        uint uintCheckCrc32_1 = CheckCrc.GetCrc32_1(cmd, intCmdLen, (uint)singlePacketSize);
                         byt = BitConverter.GetBytes(uintCheckCrc32_1);
                         Array.Copy(byt, 0, cmd, 25, byt.Length);
 
@@ -1409,7 +1409,7 @@ namespace PrinterUtility
                             singlePacketSize = intRemainedDataSize;
 
                         if (singlePacketSize > 0)
-                            objFile.Read(cmd, (int)cmdHeaderLen, singlePacketSize);
+                            objFile.Read(cmd, cmdHeaderLen, singlePacketSize);
                         // Packet index at bytes 4-7 and payload length at bytes 8-9, both in host
                         // byte order.
                         byteSend = BitConverter.GetBytes(i);
@@ -1665,7 +1665,7 @@ namespace PrinterUtility
                             singlePacketSize = intRemainedDataSize;
 
                         if (singlePacketSize > 0)
-                            objFile.Read(cmd, (int)cmdHeaderLen, singlePacketSize);
+                            objFile.Read(cmd, cmdHeaderLen, singlePacketSize);
                         byteSend = BitConverter.GetBytes(i);
                         Array.Copy(byteSend, 0, cmd, 4, byteSend.Length);
                         byteSend = BitConverter.GetBytes((short)(singlePacketSize));
@@ -1915,10 +1915,10 @@ namespace PrinterUtility
                             objFile.Read(cmd, intCmdLen, singlePacketSize);
                         byt = BitConverter.GetBytes((int)(i * intPacketMaxLen));
                         Array.Copy(byt, 0, cmd, 27, byt.Length);
-                        byt = BitConverter.GetBytes((int)(singlePacketSize));
+                        byt = BitConverter.GetBytes(singlePacketSize);
                         Array.Copy(byt, 0, cmd, 31, byt.Length);
 
-                        uint uintCheckCrc32_1 = CheckCrc.GetCrc32_1(cmd, 39, (uint)singlePacketSize);
+                        uint uintCheckCrc32_1 = CheckCrc.GetCrc32_1(cmd, intCmdLen, (uint)singlePacketSize);
                         byt = BitConverter.GetBytes(uintCheckCrc32_1);
                         Array.Copy(byt, 0, cmd, 35, byt.Length);
 
@@ -2705,18 +2705,18 @@ namespace PrinterUtility
                 using (Bitmap bmp = new Bitmap(strFilePath))
                 {
                     //计算bmp 的长宽为8的倍数，
-                    column1 = (int)(bmp.Width + 7) / 8;
+                    column1 = (bmp.Width + 7) / 8;
 
-                    row = (int)(bmp.Height);//图片高
+                    row = bmp.Height;//图片高
                     // Height rounded up to a multiple of 8. Example: 13 becomes 16, and 16 stays
                     // 16.
-                    int row1 = (int)(bmp.Height % 8 == 0 ? bmp.Height : bmp.Height + 8 - bmp.Height % 8);
+                    int row1 = bmp.Height % 8 == 0 ? bmp.Height : bmp.Height + 8 - bmp.Height % 8;
                     // Width rounded up to a multiple of 8 pixels. It is sent as the width field of
                     // the header and is always column1 * 8.
-                    int column = (int)(bmp.Width % 8 == 0 ? bmp.Width : bmp.Width + 8 - bmp.Width % 8); //以8位为一组封装，还原图片的原始宽度
+                    int column = bmp.Width % 8 == 0 ? bmp.Width : bmp.Width + 8 - bmp.Width % 8; //以8位为一组封装，还原图片的原始宽度
 
                     //图片打印指令首部
-                    byt = BitConverter.GetBytes((int)(11 + row1 * column1));
+                    byt = BitConverter.GetBytes(11 + row1 * column1);
                     Array.Copy(byt, 0, bmpHeader, 3, byt.Length);
 
 
@@ -2997,11 +2997,11 @@ namespace PrinterUtility
                     Bitmap b = bmp;
 
                     //计算bmp 的长宽为8的倍数，
-                    int line1 = (int)(b.Width + 7) / 8;
-                    int row = (int)(b.Height);//图片高
+                    int line1 = (b.Width + 7) / 8;
+                    int row = b.Height;//图片高
 
-                    int line = (int)(b.Width % 8 == 0 ? b.Width : b.Width + 8 - b.Width % 8);//以8位为一组封装，还原图片的原始宽度
-                    int row1 = (int)(b.Height % 8 == 0 ? b.Height : b.Height + 8 - b.Height % 8);
+                    int line = b.Width % 8 == 0 ? b.Width : b.Width + 8 - b.Width % 8;//以8位为一组封装，还原图片的原始宽度
+                    int row1 = b.Height % 8 == 0 ? b.Height : b.Height + 8 - b.Height % 8;
 
                     // Width in bytes and height in groups of 8 rows. Example: 100 x 50 gives 13
                     // and 7.
@@ -3124,7 +3124,7 @@ namespace PrinterUtility
                         b.UnlockBits(src);//解锁定图片
                     }
 
-                    int spitCount = (int)Math.Ceiling((double)lenBmp / (double)intPacketMaxLen);//总共要发送多少次
+                    int spitCount = (int)Math.Ceiling((double)lenBmp / intPacketMaxLen);//总共要发送多少次
                     int readCount = intPacketMaxLen;//每次发送的数量
                     int remainCount = 0;//初始化为0，用来截取字节数组的位置，每次增加发送数量（   remainCount += readCount;）
 
