@@ -1087,16 +1087,16 @@ namespace PrinterUtility
                         return;
                     }
 
-                    bool flag = false;
+                    bool ackReceived = false;
                     for (int i = 0; i < dataPacket.Length; i++)
                     {
                         if (dataPacket[i] == 0x06)
                         {
-                            flag = true;
+                            ackReceived = true;
                             break;
                         }
                     }
-                    if (flag == false)
+                    if (ackReceived == false)
                     {
                         DownloadAction(EnumType.DownloadStatus.SlaveResponseFailed, null);
                         return;
@@ -3115,9 +3115,9 @@ namespace PrinterUtility
                             }
                         }
                         //*************存储完成************
-                        bmpDataToColumnData(bytbmp, out byte[] newDate, line, row1);
-                        newDate.CopyTo(cmd, cmdLen);//将字节点复制到cmd数组，然后发送
-                        cmdLen += newDate.Length;
+                        bmpDataToColumnData(bytbmp, out byte[] newData, line, row1);
+                        newData.CopyTo(cmd, cmdLen);//将字节点复制到cmd数组，然后发送
+                        cmdLen += newData.Length;
                     }
                     finally
                     {
@@ -3219,22 +3219,21 @@ namespace PrinterUtility
         /// 将bmp中图像数据转化为便于列式打印的单色点阵数据
         /// </summary>
         /// <param name="bData">bmp图像数据</param>
-        /// <param name="newDate">输出数据</param>
+        /// <param name="newData">输出数据</param>
         /// <param name="imageWidth">图像宽度</param>
         /// <param name="imageHeight">图像高度</param>
-        public void bmpDataToColumnData(byte[] bData, out byte[] newDate, int imageWidth, int imageHeight)
+        public void bmpDataToColumnData(byte[] bData, out byte[] newData, int imageWidth, int imageHeight)
         {
             // Builds column data: each output byte holds 8 vertically stacked pixels, top pixel in
             // the most significant bit. Columns are written one after another, each with
             // imageHeight / 8 bytes. Example: 16 x 16 gives 2 bytes per column and 32 bytes in
             // all.
             int imageWidthBytes = imageWidth / 8;
-            int asd = imageHeight / 8;
             int k = 0;
             int count = 0;
             // imageWidth and imageHeight must be multiples of 8 and bData must hold imageHeight
             // rows of imageWidth / 8 bytes. Otherwise the reads run past the input.
-            newDate = new byte[(imageHeight / 8) * imageWidth];
+            newData = new byte[(imageHeight / 8) * imageWidth];
             byte[] bitArr = new byte[8] { 128, 64, 32, 16, 8, 4, 2, 1 };
             while (k < imageWidth)
             {
@@ -3258,7 +3257,7 @@ namespace PrinterUtility
                         a7 = 0x00;
                     else
                         a7 = 0x01;
-                    newDate[count++] = Convert.ToByte(a0 | a1 | a2 | a3 | a4 | a5 | a6 | a7);
+                    newData[count++] = Convert.ToByte(a0 | a1 | a2 | a3 | a4 | a5 | a6 | a7);
                 }
                 k++;
                 // Moves count to the start of the next column's block.
@@ -3324,10 +3323,10 @@ namespace PrinterUtility
             // list: C1 is raised first and carries into C0, and C0 wraps to the lowest value.
             // Example: "39" in use leads to "40".
             List<byte[]> lstKey = GetImageList();
-            bool flag = false;
+            bool keyInUse = false;
             do
             {
-                if (flag)
+                if (keyInUse)
                 {
                     C1 = (byte)(C1 + 1);
                     if (C1 > _bytLastFont)
@@ -3337,17 +3336,17 @@ namespace PrinterUtility
                         if (C0 > _bytLastFont)
                             C0 = _bytFirstFont;
                     }
-                    flag = false;
+                    keyInUse = false;
                 }
                 foreach (byte[] bytKey in lstKey)
                 {
                     if (bytKey[0] == C0 && bytKey[1] == C1)
                     {
-                        flag = true;
+                        keyInUse = true;
                         break;
                     }
                 }
-            } while (flag == true);
+            } while (keyInUse == true);
         }
 
         /// <summary>
@@ -3373,10 +3372,10 @@ namespace PrinterUtility
                 byte[] bytKeys = { 0x1d, 0x28, 0x4c, 0x04, 0x00, 0x30, 0x40, 0x4b, 0x43 };
                 _objPrinter.WriteData(bytKeys);
                 int cacheTotLen = 0;
-                int strTemp = 0;
+                int index = 0;
                 try
                 {
-                    int flag = 0;
+                    int readCount = 0;
                     bool zero = false;
                     bool blnFind = false;
                     // Reads up to 3 chunks, stopping early once a 64 has been seen and a 0 follows
@@ -3384,7 +3383,6 @@ namespace PrinterUtility
                     // swallowed and whatever was collected is still parsed.
                     do
                     {
-                        cache1 = new byte[intCacheLen];
                         cache1 = _objPrinter.ReadData(intCacheLen);
                         for (int i = 0; i < cache1.Length; i++)
                         {
@@ -3403,8 +3401,8 @@ namespace PrinterUtility
 
                         if (blnFind)
                             break;
-                        flag += 1;
-                    } while (flag < 3);
+                        readCount += 1;
+                    } while (readCount < 3);
                 }
                 catch { }
 
@@ -3412,29 +3410,29 @@ namespace PrinterUtility
                 // an empty list is returned.
                 if (cacheTotLen > 5 && cache[cacheTotLen - 1] == 0)
                 {
-                    strTemp = 0;
-                    while (strTemp < cacheTotLen)
+                    index = 0;
+                    while (index < cacheTotLen)
                     {
                         // Skips a 3-byte prefix starting with 0x37 0x72 and single bytes that are
                         // not ASCII digits. Key pairs are then collected two bytes at a time until
                         // a 0 byte.
-                        if (cache[strTemp] == 0x37 && cache[strTemp + 1] == 0x72)
+                        if (cache[index] == 0x37 && cache[index + 1] == 0x72)
                         {
-                            strTemp += 3;
+                            index += 3;
                         }
-                        else if (cache[strTemp] < 48 || cache[strTemp] > 57)
+                        else if (cache[index] < 48 || cache[index] > 57)
                         {
-                            strTemp++;
+                            index++;
                         }
-                        if (strTemp >= cacheTotLen)
+                        if (index >= cacheTotLen)
                             return lstKey;
 
-                        while (cache[strTemp] != 0)
+                        while (cache[index] != 0)
                         {
-                            lstKey.Add(new byte[] { cache[strTemp], cache[strTemp + 1] });
-                            strTemp = strTemp + 2;
+                            lstKey.Add(new byte[] { cache[index], cache[index + 1] });
+                            index = index + 2;
                         }
-                        strTemp++;
+                        index++;
                     }
                     return lstKey;
                 }
