@@ -2646,9 +2646,6 @@ namespace PrinterUtility
                 int intPacketMaxLen = 2048;
                 long intSendDataSize = 0;
 
-                int intSendOnceTotal = 0;
-                long intSendTotal = 0;
-
                 int intSendMax1 = 0;
 
                 if (!_objPrinter.IsOpen)
@@ -2666,8 +2663,6 @@ namespace PrinterUtility
                     // rounded up to 8. Example: 100 x 50 gives 13 * 7 * 8 = 728.
                     intBmpSpace = ((bmp.Width + 7) / 8) * ((bmp.Height + 7) / 8) * 8;//网址给的计算公式是除以8，本人认为是除以8*8比较合理
 
-                    intSendOnceTotal += (intBmpSpace + (intPacketMaxLen - 1)) / intPacketMaxLen;//向上取整
-                    intSendTotal += intBmpSpace;
                     intSendMax1 = Math.Max(intSendMax1, intBmpSpace);
 
                     intBmpExtra += (bmp.Width + 7) / 8 * ((bmp.Height + 7) / 8) * 8;
@@ -2689,9 +2684,7 @@ namespace PrinterUtility
                 // own, before any bitmap data.
                 byte[] bmpHeader = new byte[] { 0x1D, 0x38, 0x4C, 0x00, 00, 00, 0, 0x30, 0x43, 0x30, 0x33, 0x33, 0x01, 0x00, 0x00, 0x00, 0x00, 0x31 };//下载指令图片打印头加一个字节图片全精度位。C030传入的是位图,是统一的图片打印格式
                 byte[] byt = new byte[2];
-                byte[] bytTemp = new byte[12];
                 byte[] byData = new byte[intSendMax1];
-                byte[] bytDataArry = new byte[intSendMax1];
                 int[] byDateLanLon = null;
                 #endregion
 
@@ -2954,9 +2947,6 @@ namespace PrinterUtility
                 int intPacketMaxLen = 1024;
                 long intSendDataSize = 0;
 
-                int intSendOnceTotal = 0;
-                long intSendTotal = 0;
-
                 int intSendMax1 = 0;
 
                 if (!_objPrinter.IsOpen)
@@ -2973,17 +2963,13 @@ namespace PrinterUtility
                     // Same size formula as Download_Image, with 1024-byte chunks.
                     intBmpSpace = ((bmp.Width + 7) / 8) * ((bmp.Height + 7) / 8) * 8;
 
-                    intSendOnceTotal += (intBmpSpace + (intPacketMaxLen - 1)) / intPacketMaxLen;
-                    intSendTotal += intBmpSpace;
                     intSendMax1 = Math.Max(intSendMax1, intBmpSpace);
                     intBmpExtra += (bmp.Width + 7) / 8 * ((bmp.Height + 7) / 8) * 8;
                 }
 
                 #region 变量
                 byte[] byt = new byte[2];
-                byte[] bytTemp = new byte[12];
                 byte[] byData = new byte[intSendMax1];
-                byte[] bytDataArry = new byte[intSendMax1];
                 byte[] cmdSetHeight = new byte[] { 0x1C, 0x71, 0x01 }; //同时设置长度和宽度
                 // Command buffer: a 4-byte size header followed by the packed bitmap in column
                 // order.
