@@ -2980,14 +2980,12 @@ namespace PrinterUtility
 
                 using (var bmp = new Bitmap(strFilePath))
                 {
-                    Bitmap b = bmp;
-
                     //计算bmp 的长宽为8的倍数，
-                    int line1 = (b.Width + 7) / 8;
-                    int row = b.Height;//图片高
+                    int line1 = (bmp.Width + 7) / 8;
+                    int row = bmp.Height;//图片高
 
-                    int line = b.Width % 8 == 0 ? b.Width : b.Width + 8 - b.Width % 8;//以8位为一组封装，还原图片的原始宽度
-                    int row1 = b.Height % 8 == 0 ? b.Height : b.Height + 8 - b.Height % 8;
+                    int line = bmp.Width % 8 == 0 ? bmp.Width : bmp.Width + 8 - bmp.Width % 8;//以8位为一组封装，还原图片的原始宽度
+                    int row1 = bmp.Height % 8 == 0 ? bmp.Height : bmp.Height + 8 - bmp.Height % 8;
 
                     // Width in bytes and height in groups of 8 rows. Example: 100 x 50 gives 13
                     // and 7.
@@ -2998,14 +2996,14 @@ namespace PrinterUtility
                     Array.Copy(byt, 0, cmd, cmdLen, byt.Length);
                     cmdLen += 2;
 
-                    BitmapData src = b.LockBits(
-                                 new Rectangle(0, 0, b.Width, b.Height),
+                    BitmapData src = bmp.LockBits(
+                                 new Rectangle(0, 0, bmp.Width, bmp.Height),
                                ImageLockMode.ReadOnly,
                                 PixelFormat.Format24bppRgb);
 
                     //***********************图片由彩色转黑白*********************
-                    int height = b.Height;
-                    int width = b.Width;
+                    int height = bmp.Height;
+                    int width = bmp.Width;
                     int stride = src.Stride;
                     int datasize = stride * row;//图像数据的总字节数，其中包含上面提到的补齐字节。使用这个大小来申请字节数组
                     int lenBmp = cmd.Length;
@@ -3076,7 +3074,7 @@ namespace PrinterUtility
                         int bytIT = 0;
                         byte bytT = 0;
 
-                        var bytbmp = new byte[(b.Width + 7) / 8 * ((b.Height + 7) / 8) * 8];
+                        var bytbmp = new byte[(bmp.Width + 7) / 8 * ((bmp.Height + 7) / 8) * 8];
                         for (int Y = 0; Y < height; Y++)
                         {
                             wh = Y * width; //初始化当前判断位置为每行第一个字节
@@ -3107,7 +3105,7 @@ namespace PrinterUtility
                     }
                     finally
                     {
-                        b.UnlockBits(src);//解锁定图片
+                        bmp.UnlockBits(src);//解锁定图片
                     }
 
                     int spitCount = (int)Math.Ceiling((double)lenBmp / intPacketMaxLen);//总共要发送多少次
