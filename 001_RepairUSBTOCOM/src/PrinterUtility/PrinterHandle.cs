@@ -2685,7 +2685,7 @@ namespace PrinterUtility
                 byte[] bmpHeader = new byte[] { 0x1D, 0x38, 0x4C, 0x00, 00, 00, 0, 0x30, 0x43, 0x30, 0x33, 0x33, 0x01, 0x00, 0x00, 0x00, 0x00, 0x31 };//下载指令图片打印头加一个字节图片全精度位。C030传入的是位图,是统一的图片打印格式
                 byte[] byt = new byte[2];
                 byte[] byData = new byte[intSendMax1];
-                int[] byDateLanLon = null;
+                int[] greyLevels = null;
                 #endregion
 
 
@@ -2766,7 +2766,7 @@ namespace PrinterUtility
                         IntPtr iPtrSrc = src.Scan0;
                         if (datasize > byData.Length)
                             byData = new byte[datasize];
-                        byDateLanLon = new int[height * width];
+                        greyLevels = new int[height * width];
                         Marshal.Copy(iPtrSrc, byData, 0, datasize);//将图像数据拷贝到数组中
                         int iArray = 0;
 
@@ -2782,7 +2782,7 @@ namespace PrinterUtility
                             if (width * 3 != stride && (stride - (iArray % stride) <= 3))
                                 iArray = (iArray / stride + 1) * stride;
                             //'对RGB空间进行计算出灰色
-                            byDateLanLon[i] = (int)((byData[iArray + 2] * 0.29891 + byData[iArray + 1] * 0.58661 + byData[iArray] * 0.11448)) & 0x0ff;
+                            greyLevels[i] = (int)((byData[iArray + 2] * 0.29891 + byData[iArray + 1] * 0.58661 + byData[iArray] * 0.11448)) & 0x0ff;
                             iArray += 3;
                         }
                         double L;
@@ -2803,33 +2803,33 @@ namespace PrinterUtility
                                 // Values of 128 or less count as black and give a positive error.
                                 // The packing step below uses the same <= 128 test, so the two
                                 // must stay in step.
-                                if (byDateLanLon[wh] > 128)
+                                if (greyLevels[wh] > 128)
                                 {
                                     //'误差
-                                    L = byDateLanLon[wh] - 255;
-                                    byDateLanLon[wh] = 255;
+                                    L = greyLevels[wh] - 255;
+                                    greyLevels[wh] = 255;
                                 }
                                 else
                                 {
                                     //'误差
-                                    L = byDateLanLon[wh];
-                                    byDateLanLon[wh] = 0;
+                                    L = greyLevels[wh];
+                                    greyLevels[wh] = 0;
                                 }
                                 //'除去最右端及最下端
                                 if (j < width - 1)
-                                    byDateLanLon[wh + 1] += (int)(0.4375 * L);
+                                    greyLevels[wh + 1] += (int)(0.4375 * L);
                                 if (i < height - 1)
                                 {
                                     //'除去最左端
                                     if (j > 0)
                                     {
-                                        byDateLanLon[wh + width - 1] += (int)(0.1875 * L);
+                                        greyLevels[wh + width - 1] += (int)(0.1875 * L);
                                     }
-                                    byDateLanLon[wh + width] += (int)(0.3125 * L);
+                                    greyLevels[wh + width] += (int)(0.3125 * L);
                                     //'除去最右端
                                     if (j < width - 1)
                                     {
-                                        byDateLanLon[wh + width + 1] += (int)(0.0625 * L);
+                                        greyLevels[wh + width + 1] += (int)(0.0625 * L);
                                     }
                                 }
                                 wh++;
@@ -2859,7 +2859,7 @@ namespace PrinterUtility
                             for (int i = 0; i < width; i++)
                             {
                                 bytI = i % 8;
-                                if (byDateLanLon[wh++] <= 128)
+                                if (greyLevels[wh++] <= 128)
                                     bytT = (byte)(bytT | (0x80 >> bytI));
 
                                 bytIT++;
@@ -2974,7 +2974,7 @@ namespace PrinterUtility
                 // Command buffer: a 4-byte size header followed by the packed bitmap in column
                 // order.
                 byte[] cmd = new byte[intBmpExtra + 4];
-                int[] byDateLanLon = null;
+                int[] greyLevels = null;
                 int cmdLen = 0;
                 #endregion
 
@@ -3013,7 +3013,7 @@ namespace PrinterUtility
                         IntPtr iPtrSrc = src.Scan0;
                         if (datasize > byData.Length)
                             byData = new byte[datasize];
-                        byDateLanLon = new int[height * width];
+                        greyLevels = new int[height * width];
                         Marshal.Copy(iPtrSrc, byData, 0, datasize);//将图像数据拷贝到数组中
                         int iArray = 0;
 
@@ -3023,7 +3023,7 @@ namespace PrinterUtility
                             if (width * 3 != stride && (stride - (iArray % stride) <= 3))
                                 iArray = (iArray / stride + 1) * stride;
                             //'对RGB空间进行计算出灰色
-                            byDateLanLon[i] = (int)((byData[iArray + 2] * 0.29891 + byData[iArray + 1] * 0.58661 + byData[iArray] * 0.11448)) & 0x0ff;
+                            greyLevels[i] = (int)((byData[iArray + 2] * 0.29891 + byData[iArray + 1] * 0.58661 + byData[iArray] * 0.11448)) & 0x0ff;
                             iArray += 3;
                         }
                         double L;
@@ -3035,33 +3035,33 @@ namespace PrinterUtility
                             wh = i * width;
                             for (int j = 0; j < width; j++)
                             {
-                                if (byDateLanLon[wh] > 128)
+                                if (greyLevels[wh] > 128)
                                 {
                                     //'误差
-                                    L = byDateLanLon[wh] - 255;
-                                    byDateLanLon[wh] = 255;
+                                    L = greyLevels[wh] - 255;
+                                    greyLevels[wh] = 255;
                                 }
                                 else
                                 {
                                     //'误差
-                                    L = byDateLanLon[wh];
-                                    byDateLanLon[wh] = 0;
+                                    L = greyLevels[wh];
+                                    greyLevels[wh] = 0;
                                 }
                                 //'除去最右端及最下端
                                 if (j < width - 1)
-                                    byDateLanLon[wh + 1] += (int)(0.4375 * L);
+                                    greyLevels[wh + 1] += (int)(0.4375 * L);
                                 if (i < height - 1)
                                 {
                                     //'除去最左端
                                     if (j > 0)
                                     {
-                                        byDateLanLon[wh + width - 1] += (int)(0.1875 * L);
+                                        greyLevels[wh + width - 1] += (int)(0.1875 * L);
                                     }
-                                    byDateLanLon[wh + width] += (int)(0.3125 * L);
+                                    greyLevels[wh + width] += (int)(0.3125 * L);
                                     //'除去最右端
                                     if (j < width - 1)
                                     {
-                                        byDateLanLon[wh + width + 1] += (int)(0.0625 * L);
+                                        greyLevels[wh + width + 1] += (int)(0.0625 * L);
                                     }
                                 }
                                 wh++;
@@ -3084,7 +3084,7 @@ namespace PrinterUtility
                             for (int i = 0; i < width; i++)
                             {
                                 bytI = i % 8;
-                                if (byDateLanLon[wh++] <= 128)
+                                if (greyLevels[wh++] <= 128)
                                     bytT = (byte)(bytT | (0x80 >> bytI));
 
                                 bytIT++;
