@@ -153,9 +153,7 @@ namespace USBMan
         //获取port信息
         public bool GetInfo()
         {
-            IntPtr DeviceInfoSet = (IntPtr)INVALID_HANDLE_VALUE;
-
-            DeviceInfoSet = SetupDiGetClassDevs(ref deviceGuid, IntPtr.Zero, IntPtr.Zero,
+            IntPtr DeviceInfoSet = SetupDiGetClassDevs(ref deviceGuid, IntPtr.Zero, IntPtr.Zero,
                 DIGCF_PRESENT | DIGCF_DEVICEINTERFACE);
             if ((IntPtr)INVALID_HANDLE_VALUE == DeviceInfoSet)
             {
