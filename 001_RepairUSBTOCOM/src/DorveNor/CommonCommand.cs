@@ -839,8 +839,8 @@ namespace DorveNor
         public static byte[] GetCommand_GetKey(byte byteParaLevel, UInt16 intParaKey, byte byteParaLength)  
         {  
             // BitConverter writes the key in the machine's byte order. On little-endian Windows,
-            // key 443 (0x01BB) goes out as 0xBB then 0x01. The reply check at 866 reads the key
-            // back the same way, so both sides must keep using BitConverter.
+            // key 443 (0x01BB) goes out as 0xBB then 0x01. CheckSetKeyStatus reads the key back
+            // the same way, so both sides must keep using BitConverter.
             byte[] byTemp = System.BitConverter.GetBytes(intParaKey);  
             // Layout is head, other head, get marker, CR LF, level byte, two key bytes, length
             // byte. That is 2+2+4+2+1+2+1 = 14 bytes for every key, since no text is included.
