@@ -21,10 +21,7 @@ namespace USBMan
         public const uint OPERATION_UPGRADE = 4;
 
         internal const uint STDFUPRT_NOERROR = 0x12340000;
-        /// <summary>
-        /// Same value as USBDeviceGuid.USBDFU.
-        /// </summary>
-        internal readonly Guid GUID_DFU = new Guid("3fe809ab-fb91-4cb5-a643-69670d52366e");
+        internal readonly Guid GUID_DFU = USBDeviceGuid.USBDFU;
         internal readonly Guid GUID_APP = new Guid("cb979912-5029-420a-aeb1-34fc0a7d5726");
 
         #region APIimport
